@@ -20,10 +20,10 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// </summary>
         private string diskNo;
         private string partitionLetter;
-        private string partitionType;
+        internal string partitionType;
         private string partitionSizeinGB;
-        private string partitionOffset;
-        private string partitionSizeinBytes;
+        internal string partitionOffset;
+        internal string partitionSizeinBytes;
         private string freeSize;
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using log4net;
-using PrinoVex.Recovery.GUICtrls;
 using PrinoVex.Recovery.NTFSPartition;
 
 namespace PrinoVex.Recovery.NTFSPartition

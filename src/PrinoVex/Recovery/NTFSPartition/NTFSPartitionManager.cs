@@ -115,13 +115,14 @@ namespace PrinoVex.Recovery.NTFSPartition
                 // Opens the raw disk for reading with sharing mode 1 (read) and creation
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
                 IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, 1, IntPtr.Zero, 3, 0x20000000, IntPtr.Zero);
+                int i = 1;
                 if (MBRHandle.ToInt32() != -1)
                 {
                     int dwrd_ReadCount = 0;
                     byte[] MBRByteArray = new byte[512];
                     HDDpath[count] = @"\\.\PhysicalDrive" + count;
                     // Partition counter; starts at 1, so i-1 is the number of partitions recorded.
-                    int i = 1;
+                    i = 1;
                     unsafe
                     {
                         fixed (byte* ptr_SectorData = MBRByteArray)
