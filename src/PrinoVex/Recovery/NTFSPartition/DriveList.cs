@@ -95,8 +95,6 @@ namespace PrinoVex.Recovery.NTFSPartition
             partitionTable.Columns.Add("Size (Bytes)", typeof(ulong));
             partitionTable.Columns.Add("Model", typeof(string));
             this.partitionGrid.DataSource = new WMIManager(partitionTable).WMIRead();
-            this.partitionGrid.Columns["Offset"].Visible = false;
-            this.partitionGrid.Columns["Size (Bytes)"].Visible = false;
         }
 
         private void recoverButton_Click(object sender, EventArgs e)

@@ -45,7 +45,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             if (type == 7 || type == 0xB || type == 0xC)
             {
                 // Same MountedDevices match as the primary entries, on the absolute start sector.
-                string volname = "";
+                string volname = "USB Drive";
                 foreach (string drivename in driveletter.Keys)
                 {
                     volname = "USB Drive";
@@ -87,7 +87,7 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         /// <summary>
         /// Logical drive name (e.g. "E:") of the first partition of the USB disk with this model,
-        /// as PopulatePartitions finds it; throws when there is none, as its lookup does.
+        /// as PopulatePartitions finds it.
         /// </summary>
         private string usbDriveName(string model)
         {
@@ -111,10 +111,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                         }
                     }
                 }
-            }
-            if (name == null)
-            {
-                throw new InvalidOperationException("No logical drive found for USB disk " + model);
             }
             return name;
         }

@@ -173,6 +173,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     partitionSize = Convert.ToUInt64(pEntry.dwd_PartitionSize) * 512;
                                     if (pEntry.by_PartitionType != 0)
                                     {
+                                        volname = "USB Drive";
                                         foreach (string drivename in driveletter.Keys)
                                         {
                                             volname = "USB Drive";

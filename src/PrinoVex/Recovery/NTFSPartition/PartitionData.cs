@@ -56,8 +56,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             this.partoffset = p_driveInfo.partitionOffset;
             this.readasFormatted = p_driveInfo.Mode == Message.FORMAT;
             this.showDeletedItems = p_driveInfo.Mode != Message.WITHOUTDEL;
-            // The name of the file table is also the name of the saved scan, so it holds the mode.
-            this.m_scanName = @"\\.\" + p_driveInfo.Name + "_" + p_driveInfo.Mode;
+            // The name of the file table is also the name of the saved scan: one for each partition and mode.
+            this.m_scanName = @"\\.\" + p_driveInfo.Device.Replace(@"\\.\PhysicalDrive", "Disk") + "_" + p_driveInfo.partitionOffset + "_" + p_driveInfo.Mode;
             this.m_objSerial = new SerializeData(this.m_scanName);
 
             this.FileListTable = new DataTable(this.m_scanName.Remove(0, 4));
