@@ -117,18 +117,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             Run("ntfscp -q " + Q(part) + " " + Q(source) + " " + Q(path));
         }
 
-        /// <summary>Makes folders (mkdir -p) in the NTFS partition file through an ntfs-3g FUSE mount.</summary>
-        public static void NtfsMkdir(string part, string path)
-        {
-            string mount = Path.Combine(Folder, "mnt");
-            Directory.CreateDirectory(mount);
-            Run("ntfs-3g -o no_detach " + Q(part) + " " + Q(mount) + " & pid=$!\n"
-                + "for i in $(seq 200); do mountpoint -q " + Q(mount) + " && break; sleep 0.05; done\n"
-                + "mountpoint -q " + Q(mount) + "\n"
-                + "mkdir -p " + Q(mount + "/" + path) + " || { umount " + Q(mount) + "; exit 1; }\n"
-                + "umount " + Q(mount) + "\nwait $pid");
-        }
-
         /// <summary>Marks the file at path deleted: clears the in-use bit of its FILE record's flags (0x16).</summary>
         public static void NtfsDelete(string part, string path)
         {
@@ -160,11 +148,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             }
         }
 
-        /// <summary>Makes an empty FAT32 partition file with 512-byte clusters and OEM name MSDOS5.0.</summary>
+        /// <summary>Makes an empty FAT32 partition file with 512-byte clusters, a volume label and OEM name MSDOS5.0.</summary>
         public static string MakeFat32(string name, int sizeMiB = 40)
         {
             string part = Path.Combine(Folder, name);
-            Run("truncate -s " + sizeMiB + "M " + Q(part) + "\nmkfs.vfat -F 32 -s 1 " + Q(part) + " >/dev/null");
+            Run("truncate -s " + sizeMiB + "M " + Q(part) + "\nmkfs.vfat -F 32 -s 1 -n TESTVOL " + Q(part) + " >/dev/null");
             byte[] oem = Encoding.ASCII.GetBytes("MSDOS5.0");
             using (FileStream stream = new FileStream(part, FileMode.Open, FileAccess.Write))
             {

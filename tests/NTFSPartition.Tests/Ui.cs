@@ -8,6 +8,9 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
+// The tests share the image folder named by DISK_IMAGES and the program's static state.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PrinoVex.Recovery.NTFSPartition.Tests
 {
     internal static class Ui
@@ -45,6 +48,17 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 {
                     form.Dispose();
                 }
+                // A main window subscribes to these static events for the program's lifetime.
+                foreach (Type type in new[] { typeof(PartitionData), typeof(Progress), typeof(ProgressDlg), typeof(NTFSFileManager) })
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                    {
+                        if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+                        {
+                            field.SetValue(null, null);
+                        }
+                    }
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -59,7 +73,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         }
 
         /// <summary>Pumps messages until the condition holds.</summary>
-        public static void WaitFor(Func<bool> condition, int seconds = 120)
+        public static void WaitFor(Func<bool> condition, int seconds = 30)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
@@ -69,7 +83,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                     throw new TimeoutException("Waited in vain.");
                 }
                 Application.DoEvents();
-                Thread.Sleep(10);
             }
         }
 

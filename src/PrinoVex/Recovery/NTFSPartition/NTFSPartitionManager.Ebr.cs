@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Management;
 using System.Runtime.InteropServices;
 
 namespace PrinoVex.Recovery.NTFSPartition
@@ -66,7 +65,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 string offsetText = type == 7 ? (partitionOffset - 512).ToString() : partitionOffset.ToString();
                 if (string.Compare(volname, "USB Drive") == 0 && diskIndex != 0)
                 {
-                    volname = usbDriveName(model);
+                    volname = hs[model].ToString();
                     volname = volname.Remove(volname.LastIndexOf(':'));
                     partitionTable.Rows.Add("Disk " + diskIndex, volname, typeText, partitionSize / (1024 * 1024 * 1024), offsetText, partitionSize, model);
                     counter++;
@@ -83,36 +82,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 counter = addebr(partitionTable, handle, device, nextOffset - 512, extendedBase, counter, depth + 1, compdrive, nextOffset, diskIndex, model);
             }
             return counter;
-        }
-
-        /// <summary>
-        /// Logical drive name (e.g. "E:") of the first partition of the USB disk with this model,
-        /// as PopulatePartitions finds it.
-        /// </summary>
-        private string usbDriveName(string model)
-        {
-            string name = null;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_DiskDrive where InterfaceType='USB'");
-            foreach (ManagementObject wmi in searcher.Get())
-            {
-                if (name != null || wmi["Model"].ToString() != model)
-                {
-                    continue;
-                }
-                ManagementObjectSearcher searcherobj = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + wmi["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
-                foreach (ManagementObject partition in searcherobj.Get())
-                {
-                    ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
-                    foreach (ManagementObject wmi2 in searcher2.Get())
-                    {
-                        if (name == null)
-                        {
-                            name = wmi2["Name"].ToString();
-                        }
-                    }
-                }
-            }
-            return name;
         }
     }
 }

@@ -32,6 +32,10 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// they are used.
         /// </summary>
         public Hashtable driveletter = new Hashtable();
+        /// <summary>
+        /// Maps the model of each USB disk to its logical drive name; addebr reads it too.
+        /// </summary>
+        private Hashtable hs = new Hashtable();
         public static ILog m_objLogFile = LogManager.GetLogger(" class");
         /// <summary>
         /// Reads HKLM\SYSTEM\MountedDevices into driveletter. Calling it twice on the same instance
@@ -71,7 +75,6 @@ namespace PrinoVex.Recovery.NTFSPartition
             ImageList list1 = new ImageList();
             string[] HDDpath = new string[50];
             ArrayList al = new ArrayList();
-            Hashtable hs = new Hashtable();
             Hashtable hs2 = new Hashtable();
             readRegistry();
             ManagementObjectSearcher searcher;
@@ -86,8 +89,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     hs2[wmi["DeviceID"]] = wmi["Model"].ToString();
                 }
                 // For USB disks only, maps model to logical drive name through the disk, partition
-                // and logical disk associations. A model seen twice throws on Add and ends the
-                // lookup.
+                // and logical disk associations. A model seen twice keeps its last drive name.
                 ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("select * from Win32_DiskDrive where InterfaceType='USB'");
                 foreach (ManagementObject wmi in searcher1.Get())
                 {
@@ -98,7 +100,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
                         foreach (ManagementObject wmi2 in searcher2.Get())
                         {
-                            hs.Add(wmi["Model"].ToString(), wmi2["Name"].ToString());
+                            hs[wmi["Model"].ToString()] = wmi2["Name"].ToString();
                         }
                     }
                 }

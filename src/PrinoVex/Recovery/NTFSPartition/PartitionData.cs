@@ -125,7 +125,8 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             RecoverFileManager.chthreadflag = false;
             // The workers marshal to these handles, so they must exist before the first Invoke.
-            IntPtr handle = this.pgCtrl.Handle;
+            IntPtr handle = this.Handle;
+            handle = this.pgCtrl.Handle;
             if (this.m_objSerial.CheckScanedFiles())
             {
                 this.m_objSerial.DeserializeTreeView(this.DirStruct, this.m_objSerial.fileName);

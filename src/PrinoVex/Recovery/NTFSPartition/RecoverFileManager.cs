@@ -1426,7 +1426,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             handle = CreateFile(p_FileName, GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
             if(handle.ToInt32() == -1)   return false;
-            this.m_objMediater.tempfilename = p_FileName;
+            this.m_objMediater.filefldname = p_FileName;
             Application.DoEvents();
             uint num6;
             uint num7 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
@@ -1485,7 +1485,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             int p_nobytes = 0;
             ulong num3 = 0;
             byte[] p_buffer = null;
-            this.m_objMediater.tempfilename = p_FileName;
+            this.m_objMediater.filefldname = p_FileName;
             string clusterNo = this.GetClusterNo(p_StartClusterNo);
             string s = this.GetFileEntryClusterNo(p_StartClusterNo);
             if ((p_size == 0) || (Convert.ToUInt32(s) == 0))
@@ -1559,7 +1559,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             int p_nobytes = 0;
             ulong num3 = 0;
             byte[] p_buffer = null;
-            this.m_objMediater.tempfilename = p_FileName;
+            this.m_objMediater.filefldname = p_FileName;
             if ((p_size == 0) || (p_StartClusterNo == 0))
             {
                 return true;

@@ -659,7 +659,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                                     objSubDirectory.m_ParentNode = tnNode;
                                                     m_SequenceNo++;
                                                 }
-                                                else if (!(m_objPartitionData.showDeletedItems))
+                                                else
                                                 {
                                                     m_objdtFiles.Rows.Add(new object[13] { null, /*icon*/
                                                     fileMetaData.m_Name, 
@@ -1001,7 +1001,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                                     m_objMediater.deletedchk = fileMetaData.m_Deleted = true;
                                                 }
                                             }
-                                            if ((m_objPartitionData.showDeletedItems == false) && (objstructFATShortEntry.FileName[0] != 0xE5) && (fileMetaData.m_Deleted == false))
+                                            if ((objstructFATShortEntry.FileName[0] != 0xE5) && (fileMetaData.m_Deleted == false))
                                             {
                                                 m_objdtFiles.Rows.Add(new object[13] { null, /*icon*/
                                             fileMetaData.m_Name, 
