@@ -150,7 +150,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 this.m_objFAT = new FATFileManager(this.FileListTable, this);
                 this.pgCtrl.objFAT = this.m_objFAT;
-                if (!this.m_objFAT.ScanPartition(this.m_scanName, this.m_PartitionInfo.Device, this.partoffset, this.DirStruct, this.m_filelistGrid.DataGrid, this.showDeletedItems, this.m_PartitionInfo.partitionSizeinBytes))
+                if (!this.m_objFAT.ScanPartition(this.m_PartitionInfo.Name, this.m_PartitionInfo.Device, this.partoffset, this.DirStruct, this.m_filelistGrid.DataGrid, this.showDeletedItems, this.m_PartitionInfo.partitionSizeinBytes))
                 {
                     Util.ShowAlert(DllImportClass.DIALOGCAPTION, "Cannot Access the Drive.");
                     this.enabledlg();
@@ -158,7 +158,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             else
             {
-                this.pgCtrl.objNTFS = new NTFSFileManager(this.m_scanName, this.m_PartitionInfo.Device, this.partoffset, this.DirStruct, this.m_filelistGrid.DataGrid, this.FileListTable, false, this, this.showDeletedItems, true, this.m_PartitionInfo.partitionSizeinBytes, true);
+                this.pgCtrl.objNTFS = new NTFSFileManager(this.m_PartitionInfo.Name, this.m_PartitionInfo.Device, this.partoffset, this.DirStruct, this.m_filelistGrid.DataGrid, this.FileListTable, false, this, this.showDeletedItems, true, this.m_PartitionInfo.partitionSizeinBytes, true);
                 // The scanner adds the machine node only when it could open the drive.
                 if (this.DirStruct.Nodes.Count == 0)
                 {
