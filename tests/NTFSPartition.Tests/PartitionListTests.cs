@@ -64,16 +64,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
 
         private static List<string> readPartitions()
         {
-            DataTable table = new DataTable("Partitions");
-            table.Columns.Add("Disk", typeof(string));
-            table.Columns.Add("Volume", typeof(string));
-            table.Columns.Add("Type", typeof(string));
-            table.Columns.Add("Size (GB)", typeof(ulong));
-            table.Columns.Add("Offset", typeof(string));
-            table.Columns.Add("Size (Bytes)", typeof(ulong));
-            table.Columns.Add("Model", typeof(string));
+            DriveList list = new DriveList();
+            list.loadPartitions();
             List<string> rows = new List<string>();
-            foreach (DataRow row in new WMIManager(table).WMIRead().Rows)
+            foreach (DataRow row in ((DataTable)list.partitionGrid.DataSource).Rows)
             {
                 rows.Add(string.Join("|", row.ItemArray));
             }

@@ -34,7 +34,9 @@ namespace PrinoVex.Gadgets
         {
             m_pageSize = pageSize > 0 ? pageSize : 100;
             InitializeComponent();
-            Table = table;
+            m_table = table;
+            BuildColumns();
+            ShowPage(0);
         }
 
         /// <summary>
@@ -44,20 +46,6 @@ namespace PrinoVex.Gadgets
         public DataGridView DataGrid
         {
             get { return dataGrid; }
-        }
-
-        /// <summary>
-        /// The table shown; setting it shows its first page.
-        /// </summary>
-        public DataTable Table
-        {
-            get { return m_table; }
-            set
-            {
-                m_table = value;
-                BuildColumns();
-                ShowPage(0);
-            }
         }
 
         private void InitializeComponent()
@@ -114,12 +102,6 @@ namespace PrinoVex.Gadgets
         /// </summary>
         private void BuildColumns()
         {
-            dataGrid.DataSource = null;
-            dataGrid.Columns.Clear();
-            if (m_table == null)
-            {
-                return;
-            }
             foreach (DataColumn column in m_table.Columns)
             {
                 DataGridViewColumn gridColumn;
@@ -146,20 +128,17 @@ namespace PrinoVex.Gadgets
         /// </summary>
         private void ShowPage(int page)
         {
-            DataRow[] rows = m_table == null ? new DataRow[0] : m_table.Select();
+            DataRow[] rows = m_table.Select();
             int pages = Math.Max(1, (rows.Length + m_pageSize - 1) / m_pageSize);
             m_page = Math.Max(0, Math.Min(page, pages - 1));
 
-            if (m_table != null)
+            DataTable pageTable = m_table.Clone();
+            int end = Math.Min(rows.Length, (m_page + 1) * m_pageSize);
+            for (int i = m_page * m_pageSize; i < end; i++)
             {
-                DataTable pageTable = m_table.Clone();
-                int end = Math.Min(rows.Length, (m_page + 1) * m_pageSize);
-                for (int i = m_page * m_pageSize; i < end; i++)
-                {
-                    pageTable.ImportRow(rows[i]);
-                }
-                dataGrid.DataSource = pageTable;
+                pageTable.ImportRow(rows[i]);
             }
+            dataGrid.DataSource = pageTable;
 
             lblPage.Text = "Page " + (m_page + 1) + " of " + pages;
         }
