@@ -1,3 +1,4 @@
+// Stand-in for the maker's licence server: it refuses every key and reports no copy as registered.
 namespace PrinoVex.Gadgets
 {
     /// <summary>
