@@ -3,18 +3,9 @@ using System;
 namespace PrinoVex.UIFramework
 {
     /// <summary>
-    /// Carries the text of the link that was clicked.
+    /// Event data of a home page link; the handlers need nothing beyond which event it is.
     /// </summary>
     public class LinkEventArgs : EventArgs
     {
-        public LinkEventArgs(string link)
-        {
-            Link = link;
-        }
-
-        /// <summary>
-        /// Text of the clicked link.
-        /// </summary>
-        public string Link { get; private set; }
     }
 }

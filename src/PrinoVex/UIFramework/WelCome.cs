@@ -98,9 +98,9 @@ namespace PrinoVex.UIFramework
             InitializeLine(lnkFirst, "lnkFirst", lblFirst, "lblFirst", 90);
             InitializeLine(lnkSecond, "lnkSecond", lblSecond, "lblSecond", 150);
             InitializeLine(lnkFifth, "lnkFifth", lblFifth, "lblFifth", 210);
-            lnkFirst.LinkClicked += delegate { RaiseLink(SendProductLinkEvent, lnkFirst); };
-            lnkSecond.LinkClicked += delegate { RaiseLink(SendHelpLinkEvent, lnkSecond); };
-            lnkFifth.LinkClicked += delegate { RaiseLink(SendProductLinkEvent, lnkFifth); };
+            lnkFirst.LinkClicked += delegate { RaiseLink(SendProductLinkEvent); };
+            lnkSecond.LinkClicked += delegate { RaiseLink(SendHelpLinkEvent); };
+            lnkFifth.LinkClicked += delegate { RaiseLink(SendProductLinkEvent); };
 
             Name = "WelCome";
             BackColor = Color.White;
@@ -139,11 +139,11 @@ namespace PrinoVex.UIFramework
             text.Visible = hasLink && hasText;
         }
 
-        private void RaiseLink(SendEventHandler handler, LinkLabel link)
+        private void RaiseLink(SendEventHandler handler)
         {
             if (handler != null)
             {
-                handler(this, new LinkEventArgs(link.Text));
+                handler(this, new LinkEventArgs());
             }
         }
     }

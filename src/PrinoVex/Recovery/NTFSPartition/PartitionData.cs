@@ -187,7 +187,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 this.Invoke(new Action<ulong>(this.StartPgBar), p_count);
                 return;
             }
-            this.pgCtrl.start(p_count);
+            this.pgCtrl.start();
         }
 
         /// <summary>

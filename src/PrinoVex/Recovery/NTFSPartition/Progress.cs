@@ -51,7 +51,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             this.Controls.AddRange(new Control[] { this.countLabel, this.nameLabel, this.progressBar, this.stopButton });
         }
 
-        internal void start(ulong p_count)
+        internal void start()
         {
             this.m_folderCount = this.m_fileCount = this.m_deletedCount = this.m_bytesRead = 0;
             this.nameLabel.Text = "";
