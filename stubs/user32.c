@@ -19,11 +19,6 @@ int RemoveMenu(int menu, int position, int flags)
     return 1;
 }
 
-int DeleteMenu(int menu, int position, int flags)
-{
-    return 1;
-}
-
 int EnableMenuItem(void *menu, int32_t item, int32_t enable)
 {
     return 0;

@@ -29,18 +29,13 @@ namespace System.Management
     {
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private readonly List<ManagementObject> m_items;
 
         internal ManagementObjectCollection(List<ManagementObject> items)
         {
             m_items = items;
-        }
-
-        public int Count
-        {
-            get { return m_items.Count; }
         }
 
         public ManagementObjectEnumerator GetEnumerator()
@@ -51,10 +46,6 @@ namespace System.Management
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
 
         public class ManagementObjectEnumerator : IEnumerator, IDisposable
@@ -94,7 +85,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher : IDisposable
+    public class ManagementObjectSearcher
     {
         private readonly string m_query;
 
@@ -148,10 +139,6 @@ namespace System.Management
                 }
             }
             return new ManagementObjectCollection(result);
-        }
-
-        public void Dispose()
-        {
         }
 
         // The *.img files of DISK_IMAGES in ordinal order of their names; disk N is entry N.

@@ -45,10 +45,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         }
 
         /// <summary>
-        /// Recovers partition row p_row of the drive list in p_mode as the main window does, on
-        /// p_form, and waits for the scan to end. Saved scans are removed first unless p_keepSaved.
+        /// Recovers partition row p_row in p_mode through the main window: its Scan button, its drive
+        /// list's row and button; waits for the scan to end and returns the main window's partition view.
+        /// Saved scans are removed first unless p_keepSaved; p_listed runs once the drive list shows.
         /// </summary>
-        public PartitionData Recover(Form p_form, int p_row, string p_mode, bool p_keepSaved = false)
+        public PartitionData Recover(FrmPartition p_form, int p_row, string p_mode, bool p_keepSaved = false, Action p_listed = null)
         {
             if (!p_keepSaved)
             {
@@ -57,32 +58,26 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                     System.IO.File.Delete(file);
                 }
             }
-            DriveList list = new DriveList();
-            Drive chosen = null;
-            list.RecoverWithoutDeleted += d => chosen = d;
-            list.RecoverWithDeleted += d => chosen = d;
-            list.RecoverFormat += d => chosen = d;
-            p_form.Controls.Add(list);
+            p_form.scantoolStripButton.PerformClick();
+            DriveList list = p_form.g_objDriveList;
             list.partitionGrid.CurrentCell = list.partitionGrid.Rows[p_row].Cells[0];
+            if (p_listed != null)
+            {
+                p_listed();
+            }
             Button button = p_mode == Message.WITHOUTDEL ? list.withoutDeletedButton : p_mode == Message.WITHDEL ? list.withDeletedButton : list.formatButton;
+            PartitionData previous = p_form.g_PartitionCtrl;
             button.PerformClick();
-            p_form.Controls.Clear();
-
-            PartitionData partition = new PartitionData(chosen);
-            bool ended = false;
-            partition.enableMainFormContols += e => ended = e;
-            partition.ReadSelectedPartition();
-            partition.Dock = DockStyle.Fill;
-            p_form.Controls.Add(partition);
-            Ui.WaitFor(() => ended);
-            return partition;
+            Ui.WaitFor(() => p_form.g_PartitionCtrl != previous && p_form.g_mainToolStrip.Enabled);
+            return p_form.g_PartitionCtrl;
         }
 
-        public static Form NewForm()
+        /// <summary>A shown main window; its constructor shows the splash for five seconds.</summary>
+        public static FrmPartition MainForm()
         {
-            Form form = new Form();
-            form.Size = new System.Drawing.Size(900, 600);
+            FrmPartition form = new FrmPartition();
             form.Show();
+            Application.DoEvents();
             return form;
         }
 

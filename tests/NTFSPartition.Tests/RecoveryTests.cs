@@ -22,7 +22,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                Form form = RecoveryImages.NewForm();
+                FrmPartition form = RecoveryImages.MainForm();
                 PartitionData withDeleted = m_images.Recover(form, p_row, Message.WITHDEL);
                 Assert.False((bool)RecoveryImages.File(withDeleted, "hello.txt")["Deleted"]);
                 Assert.True((bool)RecoveryImages.File(withDeleted, "one.txt")["Deleted"]);
@@ -42,7 +42,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.NewForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
+                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
                 partition.DirStruct.SelectedNode = RecoveryImages.Folder(partition.DirStruct.Nodes, "DOCS");
                 List<string> listed = new List<string>();
                 foreach (DataGridViewRow row in partition.m_filelistGrid.DataGrid.Rows)
@@ -60,7 +60,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.NewForm(), p_row, Message.WITHOUTDEL);
+                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 DataRow big = RecoveryImages.File(partition, "big.bin");
                 partition.saveFiles(new List<DataRow> { big }, folder);
@@ -73,7 +73,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.NewForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
+                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 partition.saveFolder(RecoveryImages.Folder(partition.DirStruct.Nodes, "DOCS"), folder);
                 Assert.Equal(m_images.Big, File.ReadAllBytes(Path.Combine(folder, "DOCS", "BIG.BIN")));
@@ -88,7 +88,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.NewForm(), p_row, Message.WITHOUTDEL);
+                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 DataRow big = RecoveryImages.File(partition, "big.bin");
                 string copy = Path.Combine(Application.StartupPath, "temp", "sys_hdd_rec", "tempery.prinovex.files." + big["File Name"]);
                 File.Delete(copy);
@@ -102,23 +102,21 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                Form form = RecoveryImages.NewForm();
+                FrmPartition form = RecoveryImages.MainForm();
                 PartitionData first = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL);
                 string image = DiskImages.ImagePath(1);
-                File.Move(image, image + ".away");
                 try
                 {
-                    PartitionData second = new PartitionData(first.m_PartitionInfo);
-                    bool ended = false;
-                    second.enableMainFormContols += e => ended = e;
-                    second.ReadSelectedPartition();
-                    Assert.True(ended);
+                    PartitionData second = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
                     Assert.Equal(tree(first.DirStruct.Nodes[0].Nodes[0]), tree(second.DirStruct.Nodes[0].Nodes[0]));
                     Assert.Equal(files(first), files(second));
                 }
                 finally
                 {
-                    File.Move(image + ".away", image);
+                    if (File.Exists(image + ".away"))
+                    {
+                        File.Move(image + ".away", image);
+                    }
                 }
             });
         }

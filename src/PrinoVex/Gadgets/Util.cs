@@ -21,49 +21,13 @@ namespace PrinoVex.Gadgets
         }
 
         /// <summary>
-        /// Shows a message box. Called off the UI thread, it is shown on the UI thread through
-        /// an open form, so worker threads may call it too.
+        /// Shows a message box.
         /// </summary>
         /// <param name="caption">Caption of the box</param>
         /// <param name="text">Message</param>
         /// <param name="choice">OK or Yes/No buttons</param>
         /// <returns>The button the user pressed</returns>
         public static DialogResult ShowAlert(string caption, string text, Choice choice = Choice.OK)
-        {
-            Form owner = null;
-            try
-            {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form.IsHandleCreated && form.InvokeRequired)
-                    {
-                        owner = form;
-                        break;
-                    }
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // The list of forms changed while it was read; show the box directly.
-            }
-
-            if (owner != null)
-            {
-                try
-                {
-                    return (DialogResult)owner.Invoke(new Func<DialogResult>(() => Show(caption, text, choice)));
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-                catch (InvalidOperationException)
-                {
-                }
-            }
-            return Show(caption, text, choice);
-        }
-
-        private static DialogResult Show(string caption, string text, Choice choice)
         {
             if (choice == Choice.YESNO)
             {

@@ -46,5 +46,17 @@ namespace PrinoVex.UIFramework
             Controls.Add(lblProduct);
             Controls.Add(lblVersion);
         }
+
+        /// <summary>
+        /// Paints the splash as soon as it is shown: the caller sleeps without a message loop.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            base.SetVisibleCore(value);
+            if (value)
+            {
+                Application.DoEvents();
+            }
+        }
     }
 }
