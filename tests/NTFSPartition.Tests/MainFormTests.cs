@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using PrinoVex.Gadgets;
 using Xunit;
 
@@ -11,9 +10,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                FrmPartition form = new FrmPartition();
-                form.Show();
-                Application.DoEvents();
+                FrmPartition form = RecoveryImages.MainForm();
                 Assert.Equal("PrinoVex NTFS Partition Recovery 1.0 - Demo Version", form.Text);
                 Assert.True(form.g_homePage.Visible);
                 Assert.Same(form.g_homePage, form.g_homePage.Parent.Controls[0]);

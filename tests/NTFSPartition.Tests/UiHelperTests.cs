@@ -14,9 +14,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                FrmPartition form = new FrmPartition();
-                form.Show();
-                Application.DoEvents();
+                FrmPartition form = RecoveryImages.MainForm();
 
                 form.savetoolStripButton.Visible = true;
                 form.savetoolStripButton.PerformClick();
