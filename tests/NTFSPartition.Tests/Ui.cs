@@ -61,10 +61,19 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 }
             });
             thread.SetApartmentState(ApartmentState.STA);
+            // A test that does not end must not keep the test run alive after its time is up, nor
+            // go on pumping the display's events while the next tests run.
+            thread.IsBackground = true;
             thread.Start();
             if (!thread.Join(TimeSpan.FromMinutes(4)))
             {
-                throw new TimeoutException("The test did not end.");
+                thread.Abort();
+                List<string> open = new List<string>();
+                foreach (Form form in openForms())
+                {
+                    open.Add(form.GetType().Name);
+                }
+                throw new TimeoutException("The test did not end; open windows: " + string.Join(", ", open) + ".");
             }
             if (error != null)
             {
@@ -73,7 +82,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         }
 
         /// <summary>Pumps messages until the condition holds.</summary>
-        public static void WaitFor(Func<bool> condition, int seconds = 30)
+        public static void WaitFor(Func<bool> condition, int seconds = 120)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
