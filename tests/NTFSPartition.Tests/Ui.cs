@@ -67,12 +67,12 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             thread.Start();
             if (!thread.Join(TimeSpan.FromMinutes(4)))
             {
-                thread.Abort();
                 List<string> open = new List<string>();
                 foreach (Form form in openForms())
                 {
                     open.Add(form.GetType().Name);
                 }
+                thread.Abort();
                 throw new TimeoutException("The test did not end; open windows: " + string.Join(", ", open) + ".");
             }
             if (error != null)
