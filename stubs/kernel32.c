@@ -217,17 +217,20 @@ int SetFilePointerEx(void *handle, int64_t distance, int64_t *new_pos, uint32_t 
     return 1;
 }
 
-/* Closes the file only: the program frees the handle itself with Marshal.FreeCoTaskMem. */
+/* Closes the file and releases the handle. */
 int CloseHandle(void *handle)
 {
     Handle *h = handle;
+    int closed;
 
     if (handle == NULL || handle == INVALID)
     {
         errno = EBADF;
         return 0;
     }
-    return close(h->fd) == 0;
+    closed = close(h->fd) == 0;
+    free(h);
+    return closed;
 }
 
 /* FILETIME: 100 ns ticks since 1601-01-01; 11644473600 s lie between 1601 and 1970. */

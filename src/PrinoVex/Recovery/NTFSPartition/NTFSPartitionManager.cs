@@ -274,7 +274,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                     this.MapDriveNametoNoPartiton.Add(HDDpath[count].ToLower(), (i - 1).ToString());
                 // Runs even when CreateFile failed, so the invalid handle is also closed.
                 DllImportClass.CloseHandle(MBRHandle);
-                Marshal.FreeCoTaskMem(MBRHandle);
             }
             return partitionTable;
         }

@@ -257,7 +257,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
             }
             CloseHandle(handle);
-            Marshal.FreeCoTaskMem(handle);
             if (this.previewHandler != null)
             {
                 this.previewHandler();
@@ -286,7 +285,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                     ReadFile(handle, numRef, (int)p_readbytes, &p_nobytes, 0);
                 }
                 CloseHandle(handle);
-                Marshal.FreeCoTaskMem(handle);
             }
             catch (Exception e)
             {
@@ -387,7 +385,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 WriteFile(handle, numRef2, num9, &num, 0);
             }
             CloseHandle(handle);
-            Marshal.FreeCoTaskMem(handle);
             if (this.previewHandler != null)
             {
                 this.previewHandler();
@@ -472,7 +469,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 WriteFile(handle, numRef2, num10, &p_nobytes, 0);
             }
             CloseHandle(handle);
-            Marshal.FreeCoTaskMem(handle);
             if (this.previewHandler != null)
             {
                 this.previewHandler();
@@ -697,7 +693,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 Application.DoEvents();
                 CloseHandle(handle);
-                Marshal.FreeCoTaskMem(handle);
             }
             catch (Exception e)
             {
@@ -785,7 +780,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                         this.readmft(threadParam);
                     }
                     CloseHandle(handle);
-                    Marshal.FreeCoTaskMem(handle);
                 }
             }
             catch (Exception e)
@@ -1001,7 +995,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                     WriteFile(handle, numRef2, 1000, &numBytesWritten, 0);
                                                     SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
                                                     CloseHandle(handle);
-                                                    Marshal.FreeCoTaskMem(handle);
                                                 }
                                                 catch (Exception exception2)
                                                 {
@@ -1128,10 +1121,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
                                             }
                                             CloseHandle(handle);
-                                            if (handle.ToInt32() != -1)
-                                            {
-                                                Marshal.FreeCoTaskMem(handle);
-                                            }
                                         }
                                         catch (Exception exception5)
                                         {
@@ -1365,7 +1354,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                             readmft(threadParam);
                         }
                         CloseHandle(handle);
-                        Marshal.FreeCoTaskMem(handle);
                     }
                 }
             }
@@ -1457,7 +1445,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 else
                 {
                     CloseHandle(handle);
-                    Marshal.FreeCoTaskMem(handle);
                     return false;
                 }
                 num3++;
@@ -1474,7 +1461,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 this.saveHandler();
             }
             CloseHandle(handle);
-            Marshal.FreeCoTaskMem(handle);
             this.m_FATClusterList.Clear();
             return true;
         }
@@ -1543,7 +1529,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                         WriteFile(handle, numRef2, num7, &p_nobytes, 0);
                     }
                     CloseHandle(handle);
-                    Marshal.FreeCoTaskMem(handle);
                 }
                 if (this.saveHandler != null)
                 {
@@ -1626,7 +1611,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                         WriteFile(handle, numRef2, num10, &p_nobytes, 0);
                     }
                     CloseHandle(handle);
-                    Marshal.FreeCoTaskMem(handle);
                 }
                 if (this.saveHandler != null)
                 {
@@ -1647,7 +1631,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 long p_ModifyTime = p_Greg_ModifyTime.ToFileTime();
                 SetFileTime(handle, ref p_CreateTime, ref p_ModifyTime, ref p_ModifyTime);
                 CloseHandle(handle);
-                Marshal.FreeCoTaskMem(handle);
             }
             catch (Exception exception)
             {
