@@ -128,13 +128,15 @@ namespace System.Management
                 bool usbOnly = query.IndexOf("InterfaceType='USB'", StringComparison.OrdinalIgnoreCase) >= 0;
                 for (int n = 0; n < images.Length; n++)
                 {
-                    if (usbOnly && n == 0)
+                    // Disk 0 and the disks whose file names end in "-ide.img" are internal.
+                    bool internalDisk = n == 0 || images[n].EndsWith("-ide.img", StringComparison.Ordinal);
+                    if (usbOnly && internalDisk)
                     {
                         continue;
                     }
                     ManagementObject disk = Make("DeviceID", @"\\.\PHYSICALDRIVE" + n);
                     disk["Model"] = Path.GetFileNameWithoutExtension(images[n]);
-                    disk["InterfaceType"] = n == 0 ? "IDE" : "USB";
+                    disk["InterfaceType"] = internalDisk ? "IDE" : "USB";
                     result.Add(disk);
                 }
             }
@@ -224,7 +226,7 @@ namespace System.Management
             return count;
         }
 
-        // Letters from E: on, given out in order over the partitions of all USB disks (disks 1 and up).
+        // Letters from E: on, given out in order over the partitions of disks 1 and up.
         private static string DriveLetter(string deviceId, string[] images)
         {
             int comma = deviceId.IndexOf(',');

@@ -148,11 +148,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             }
         }
 
-        /// <summary>Makes an empty FAT32 partition file with 512-byte clusters, a volume label and OEM name MSDOS5.0.</summary>
-        public static string MakeFat32(string name, int sizeMiB = 40)
+        /// <summary>Makes an empty FAT32 partition file with 512-byte clusters, a volume label (none when null) and OEM name MSDOS5.0.</summary>
+        public static string MakeFat32(string name, int sizeMiB = 40, string label = "TESTVOL")
         {
             string part = Path.Combine(Folder, name);
-            Run("truncate -s " + sizeMiB + "M " + Q(part) + "\nmkfs.vfat -F 32 -s 1 -n TESTVOL " + Q(part) + " >/dev/null");
+            Run("truncate -s " + sizeMiB + "M " + Q(part) + "\nmkfs.vfat -F 32 -s 1 " + (label == null ? "" : "-n " + label + " ") + Q(part) + " >/dev/null");
             byte[] oem = Encoding.ASCII.GetBytes("MSDOS5.0");
             using (FileStream stream = new FileStream(part, FileMode.Open, FileAccess.Write))
             {
@@ -238,7 +238,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                     order[i].Start = long.Parse(rows[i].Groups[1].Value) * 512;
                     order[i].Size = long.Parse(rows[i].Groups[2].Value) * 512;
                     copy.Append("dd if=" + Q(order[i].File) + " of=" + Q(image) + " bs=1M oflag=seek_bytes seek="
-                        + order[i].Start + " conv=notrunc status=none\n");
+                        + order[i].Start + " conv=notrunc,sparse status=none\n");
                 }
             }
             Run(copy.ToString());

@@ -57,6 +57,17 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             Assert.Equal(row("Disk 2", "G", "FAT32 Partition", 0, size, "disk2"), rows[2]);
         }
 
+        [Fact]
+        public void AnInternalDiskThatMountedDevicesDoesNotNameListsNothingAndLaterDisksStillList()
+        {
+            DiskImages.MakeDisk(1, new P(DiskImages.MakeNtfs("ntfs.part"), 0x07), new P(DiskImages.MakeFat32("fat.part"), 0x0C));
+            File.Move(DiskImages.ImagePath(1), Path.Combine(DiskImages.Folder, "disk1-ide.img"));
+            P[] parts = DiskImages.MakeDisk(2, new P(DiskImages.MakeNtfs("usb.part"), 0x07));
+
+            // Disk 1's partitions take E: and F:.
+            Assert.Equal(new[] { row("Disk 2", "G", "NTFS Partition", parts[0].Start - 512, parts[0].Size, "disk2") }, readPartitions());
+        }
+
         private static string row(string disk, string volume, string type, long offset, long size, string model)
         {
             return string.Join("|", disk, volume, type, size >> 30, offset, size, model);

@@ -49,7 +49,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         /// list's row and button; waits for the scan to end and returns the main window's partition view.
         /// Saved scans are removed first unless p_keepSaved; p_listed runs once the drive list shows.
         /// </summary>
-        public PartitionData Recover(FrmPartition p_form, int p_row, string p_mode, bool p_keepSaved = false, Action p_listed = null)
+        public static PartitionData Recover(FrmPartition p_form, int p_row, string p_mode, bool p_keepSaved = false, Action p_listed = null)
         {
             if (!p_keepSaved)
             {

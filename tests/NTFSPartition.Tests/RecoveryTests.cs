@@ -23,16 +23,16 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             Ui.Run(() =>
             {
                 FrmPartition form = RecoveryImages.MainForm();
-                PartitionData withDeleted = m_images.Recover(form, p_row, Message.WITHDEL);
+                PartitionData withDeleted = RecoveryImages.Recover(form, p_row, Message.WITHDEL);
                 Assert.False((bool)RecoveryImages.File(withDeleted, "hello.txt")["Deleted"]);
                 Assert.True((bool)RecoveryImages.File(withDeleted, "one.txt")["Deleted"]);
                 Assert.Equal((ulong)m_images.Big.Length, RecoveryImages.File(withDeleted, "big.bin")["File Size"]);
 
-                PartitionData withoutDeleted = m_images.Recover(form, p_row, Message.WITHOUTDEL);
+                PartitionData withoutDeleted = RecoveryImages.Recover(form, p_row, Message.WITHOUTDEL);
                 Assert.NotNull(RecoveryImages.File(withoutDeleted, "hello.txt"));
                 Assert.Null(RecoveryImages.File(withoutDeleted, "one.txt"));
 
-                PartitionData formatted = m_images.Recover(form, p_row, Message.FORMAT);
+                PartitionData formatted = RecoveryImages.Recover(form, p_row, Message.FORMAT);
                 Assert.NotNull(RecoveryImages.File(formatted, "big.bin"));
             });
         }
@@ -42,7 +42,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
                 partition.DirStruct.SelectedNode = RecoveryImages.Folder(partition.DirStruct.Nodes, "DOCS");
                 List<string> listed = new List<string>();
                 foreach (DataGridViewRow row in partition.m_filelistGrid.DataGrid.Rows)
@@ -60,7 +60,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 DataRow big = RecoveryImages.File(partition, "big.bin");
                 partition.saveFiles(new List<DataRow> { big }, folder);
@@ -73,7 +73,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 partition.saveFolder(RecoveryImages.Folder(partition.DirStruct.Nodes, "DOCS"), folder);
                 Assert.Equal(m_images.Big, File.ReadAllBytes(Path.Combine(folder, "DOCS", "BIG.BIN")));
@@ -88,7 +88,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 DataRow big = RecoveryImages.File(partition, "big.bin");
                 string copy = Path.Combine(Application.StartupPath, "temp", "sys_hdd_rec", "tempery.prinovex.files." + big["File Name"]);
                 File.Delete(copy);
@@ -103,11 +103,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             Ui.Run(() =>
             {
                 FrmPartition form = RecoveryImages.MainForm();
-                PartitionData first = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL);
+                PartitionData first = RecoveryImages.Recover(form, RecoveryImages.NTFS, Message.WITHDEL);
                 string image = DiskImages.ImagePath(1);
                 try
                 {
-                    PartitionData second = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
+                    PartitionData second = RecoveryImages.Recover(form, RecoveryImages.NTFS, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
                     Assert.Equal(tree(first.DirStruct.Nodes[0].Nodes[0]), tree(second.DirStruct.Nodes[0].Nodes[0]));
                     Assert.Equal(files(first), files(second));
                 }

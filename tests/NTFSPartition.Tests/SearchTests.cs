@@ -30,7 +30,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHDEL);
                 FrmSearch frmSearch = search(partition, "hello");
                 List<string> found = new List<string>();
                 foreach (DataGridViewRow row in frmSearch.resultGrid.Rows)
@@ -47,7 +47,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.NTFS, Message.WITHDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), RecoveryImages.NTFS, Message.WITHDEL);
                 FrmSearch frmSearch = search(partition, "big");
                 string folder = RecoveryImages.NewOutputFolder();
                 frmSearch.extract(new[] { ((DataRowView)frmSearch.resultGrid.Rows[0].DataBoundItem).Row }, folder);
@@ -60,7 +60,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHDEL);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), RecoveryImages.FAT, Message.WITHDEL);
                 FrmSearch frmSearch = search(partition, "  ");
                 Assert.Equal(0, frmSearch.resultGrid.Rows.Count);
                 Assert.Single(Ui.Alerts);

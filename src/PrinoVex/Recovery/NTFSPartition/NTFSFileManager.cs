@@ -84,6 +84,8 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             m_objMdter = new MediaterClass();
             log4net.Config.XmlConfigurator.Configure();
+            // one handler for the process, however many managers are made
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(WorkerThreadHandler);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(WorkerThreadHandler);
             m_objPartData = p_objPartData;
             FileGridView = p_dg1;
@@ -146,6 +148,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                             destPointer = new System.IntPtr(pDest);
                             moveptr(Drive, (n64Offset + 512));
                         }
+                        else
+                            ReadFile(Drive, pDest, 512, &n32BytesRead, 0);
 
                         BOOTSECTOR objBSector = new BOOTSECTOR();
                         Marshal.Copy(byteArray, 0, destPointer, 84);
@@ -383,6 +387,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         threadFlag = true;
                     }
                     catch (Exception) { }
+                    CloseHandle(Drive);
                     return;
                 }
 
@@ -792,6 +797,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         attoutbreak++;
                     } while (attoutbreak < 10 && RecoverFileManager.chthreadflag == false);
                 }
+                CloseHandle(Drive);
             }
         }
 
@@ -821,17 +827,19 @@ namespace PrinoVex.Recovery.NTFSPartition
             //--initialize variables--
             ulong n64TotalBytesRead = p_totRead;
             ThreadData p_objParamMain;
+            IntPtr Drive = new IntPtr(-1);
             try
             {
 
                 p_objParamMain = p_objParam;
                 ulong n64NewOff = p_offset;
-                IntPtr Drive = CreateFile(p_objParam.drive1, GENERIC_READ, FILE_SHARE_READ, System.IntPtr.Zero, OPEN_EXISTING, 0x20000000, System.IntPtr.Zero);
+                Drive = CreateFile(p_objParam.drive1, GENERIC_READ, FILE_SHARE_READ, System.IntPtr.Zero, OPEN_EXISTING, 0x20000000, System.IntPtr.Zero);
 
                 FileListTable = p_objParam.datab;
                 NodeData ndatatree = null;
                 moveptrfrombegin(Drive, n64NewOff);
                 byte[] byteArray = new byte[1048576];	//1048576=1MB
+                byte[] attrBuffer = new byte[1024];	//where a record's header and attributes are laid out
                 ulong n64AttrFRFileLen = 0;
 
                 char[] arrChrcharArr = Path.GetInvalidFileNameChars();
@@ -843,7 +851,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 ulong bytesreadtill = 0;
                 int mftbreak = 0;
                 int i1read;
-                fixed (byte* pByte = byteArray)
+                fixed (byte* pByte = byteArray, pAttr = attrBuffer)
                 {
                     int nArrIndex = 0;
                     try
@@ -886,7 +894,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             string tempFileName = string.Empty;
                             int FileSeq = 0;
-                            IntPtr destPointer = new System.IntPtr(pByte);
+                            IntPtr destPointer = new System.IntPtr(pAttr);
 
                             Marshal.Copy(byteArray, nArrIndex, destPointer, 84);
                             objMFTFRSlocal = (NTFS_MFT_FILE)Marshal.PtrToStructure(destPointer, objMFTFRSlocal.GetType());
@@ -1448,6 +1456,10 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 m_objLogFile.Error("NTFSFileManager -> readMFT() : " + ex.Source + "\n" + ex.StackTrace);
             }
+            finally
+            {
+                CloseHandle(Drive);
+            }
             return n64TotalBytesRead;
         }
         #endregion
@@ -1501,9 +1513,10 @@ namespace PrinoVex.Recovery.NTFSPartition
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         private unsafe bool readCheck(ulong p_Driveoffset, ulong p_n64Offset, string p_drive1)
         {
+            IntPtr Drive = new IntPtr(-1);
             try
             {
-                IntPtr Drive = CreateFile(p_drive1, GENERIC_READ, FILE_SHARE_READ, System.IntPtr.Zero, OPEN_EXISTING, 0x20000000, System.IntPtr.Zero);
+                Drive = CreateFile(p_drive1, GENERIC_READ, FILE_SHARE_READ, System.IntPtr.Zero, OPEN_EXISTING, 0x20000000, System.IntPtr.Zero);
                 if (p_Driveoffset != 0)
                     p_Driveoffset += 512;
                 moveptrfrombegin(Drive, p_Driveoffset);
@@ -1519,6 +1532,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
             }
             catch (Exception) { }
+            finally
+            {
+                CloseHandle(Drive);
+            }
 
             return false;
         }
@@ -1551,7 +1568,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// Output         : void
         /// </summary>
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
+        public static void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
         {
             if (!(args.ExceptionObject is System.Threading.ThreadAbortException))
             {

@@ -63,7 +63,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 string typeText = type == 7 ? "NTFS Partition" : "FAT32 Partition";
                 string offsetText = type == 7 ? (partitionOffset - 512).ToString() : partitionOffset.ToString();
-                if (string.Compare(volname, "USB Drive") == 0 && diskIndex != 0)
+                if (string.Compare(volname, "USB Drive") == 0 && diskIndex != 0 && hs[model] != null)
                 {
                     volname = hs[model].ToString();
                     volname = volname.Remove(volname.LastIndexOf(':'));

@@ -207,10 +207,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         }
                                         if (pEntry.by_PartitionType == 7)
                                         {
-                                            // An unmatched partition on a disk other than 0 is
-                                            // named from the USB logical drive found for this
-                                            // model.
-                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0)
+                                            // An unmatched partition on a USB disk is named
+                                            // from the USB logical drive found for this model;
+                                            // on an internal disk it is not listed.
+                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
                                             {
                                                 volname = hs[Device].ToString();
                                                 volname = volname.Remove(volname.LastIndexOf(':'));
@@ -234,7 +234,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         }
                                         else if (pEntry.by_PartitionType == 0xB || pEntry.by_PartitionType == 0xC)
                                         {
-                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0)
+                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
                                             {
                                                 volname = hs[Device].ToString();
                                                 volname = volname.Remove(volname.LastIndexOf(':'));

@@ -96,6 +96,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         public FATFileManager(DataTable p_dtfilelist, PartitionData p_objPartData)
         {
             log4net.Config.XmlConfigurator.Configure();
+            // one handler for the process, however many managers are made
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(WorkerThreadHandler);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(WorkerThreadHandler);
             m_objMediater = new MediaterClass();
             m_objSubDirectories = new Queue();
@@ -331,7 +333,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 adBuff[i] = retBuff[i];
             }
             adBuff[retBuff.Length] = p_HighByte[0];
-            if (p_HighByte[0] != 0 && p_HighByte[1] != 0)
+            if (p_HighByte[1] != 0)
                 adBuff[retBuff.Length + 1] = p_HighByte[1];
             else if (p_HighByte[0] != 0)
                 adBuff[retBuff.Length + 1] = (byte)0;
@@ -458,7 +460,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     }
                                     else if (((objstructFATShortEntry.FileAttributes & 0x10) == 0x10) && (objstructFATShortEntry.FileAttributes != 0x0F) && (objstructFATShortEntry.Location != 0))
                                     {
-                                        objSubDirectory = new DirectoryTable();
+                                        DirectoryTable objdirectoryChild = new DirectoryTable();
                                         string strFolderName = null;
                                         if (m_ReadFolder)
                                         {
@@ -494,14 +496,14 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                         {
                                             Dirnode.ImageIndex = 2;
                                             Dirnode.SelectedImageIndex = 3;
-                                            objSubDirectory.m_isDeleted = false;
+                                            objdirectoryChild.m_isDeleted = false;
                                         }
                                         else
                                         {
                                             //mark if as deleted
                                             Dirnode.ImageIndex = 7;
                                             Dirnode.SelectedImageIndex = 7;
-                                            objSubDirectory.m_isDeleted = true;
+                                            objdirectoryChild.m_isDeleted = true;
                                         }
                                         objCurrnode = new NodeData();
                                         objCurrnode.setNodeData(m_SequenceNo.ToString(), m_objdtFiles.TableName, true);
@@ -512,13 +514,13 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                             m_objMediater.SetTreeView(Dirnode, rootNode, m_objThreadParam.objPdata);
                                         m_objMediater.fileorfld = false;
                                         m_objMediater.filefldname = strFolderName;
-                                        m_objMediater.deletedchk = objSubDirectory.m_isDeleted;
+                                        m_objMediater.deletedchk = objdirectoryChild.m_isDeleted;
                                         if (folderFound != null)
                                             if (!m_threadFlag)
                                                 folderFound();
 
-                                        objSubDirectory.m_SequenceNo = m_SequenceNo;
-                                        objSubDirectory.m_ParentNode = Dirnode;
+                                        objdirectoryChild.m_SequenceNo = m_SequenceNo;
+                                        objdirectoryChild.m_ParentNode = Dirnode;
                                         uint ClsNo = 0;
                                         if (objstructFATShortEntry.HighBit[0] != 0 || objstructFATShortEntry.HighBit[1] != 0)
                                         {
@@ -526,10 +528,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                         }
                                         else
                                             ClsNo = Convert.ToUInt32(objstructFATShortEntry.Location);
-                                        readFATTable(ClsNo, out objSubDirectory.m_ClusterChain);
+                                        readFATTable(ClsNo, out objdirectoryChild.m_ClusterChain);
 
                                         //to traverse all contents of sub dir
-                                        m_objSubDirectories.Enqueue(objSubDirectory);
+                                        m_objSubDirectories.Enqueue(objdirectoryChild);
                                         m_SequenceNo++;
                                     }
                                     else if (objstructFATShortEntry.FileAttributes == 0x0F)
@@ -610,7 +612,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                                     objSubDirectory.m_ParentNode = tnNode;
                                                     m_SequenceNo++;
                                                 }
-                                                else if (m_objPartitionData.showDeletedItems)
+                                                if (m_objPartitionData.showDeletedItems)
                                                 {
                                                     m_objdtFiles.Rows.Add(new object[13] { null,
                                                     fileMetaData.m_Name, 
@@ -659,26 +661,24 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                                     objSubDirectory.m_ParentNode = tnNode;
                                                     m_SequenceNo++;
                                                 }
-                                                else
-                                                {
-                                                    m_objdtFiles.Rows.Add(new object[13] { null, /*icon*/
-                                                    fileMetaData.m_Name, 
-                                                    fileMetaData.m_Size, 
-                                                    fileMetaData.m_Type,
-                                                    fileMetaData.m_CreateDateTime,
-                                                    "1", 
-                                                    fileMetaData.m_LastModifiedDateTime, 
-                                                    "1", 
-                                                    objSubDirectory.m_ParentNode.FullPath, 
-                                                    false,clsNo.ToString(), m_objThreadParam.drive1,
-                                                    false});
+                                                // the file itself, in the root folder made above when it is the first entry
+                                                m_objdtFiles.Rows.Add(new object[13] { null, /*icon*/
+                                                fileMetaData.m_Name, 
+                                                fileMetaData.m_Size, 
+                                                fileMetaData.m_Type,
+                                                fileMetaData.m_CreateDateTime,
+                                                "1", 
+                                                fileMetaData.m_LastModifiedDateTime, 
+                                                "1", 
+                                                objSubDirectory.m_ParentNode.FullPath, 
+                                                false,clsNo.ToString(), m_objThreadParam.drive1,
+                                                false});
 
-                                                    m_objMediater.filefldname = fileMetaData.m_Name;
-                                                    m_objMediater.fileorfld = true;
-                                                    m_objMediater.deletedchk = false;
-                                                    if (fileFound != null)
-                                                        fileFound();
-                                                }
+                                                m_objMediater.filefldname = fileMetaData.m_Name;
+                                                m_objMediater.fileorfld = true;
+                                                m_objMediater.deletedchk = false;
+                                                if (fileFound != null)
+                                                    fileFound();
                                             }
                                         }
                                     }
@@ -700,11 +700,12 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     }
                     else
                     {
+                        stopProgresBar();
                         return;
                     }
                 }
-                //Traverse the sub-directories
-                traverseSubDirectories();
+                //Traverse the sub-directories, one for each call, until the queue is empty
+                while (traverseSubDirectories()) { }
 
                 stopProgresBar();
 
@@ -716,7 +717,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.ToString());
+                m_objLogFile.Error("FATFileManager -> ReadFATCompletely() -> " + ex.Message);
+                stopProgresBar();
             }
 
         }
@@ -1056,8 +1058,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     return false;
                 }
             }
-            // for subdirectory
-            traverseSubDirectories();
             return true;
         }
 
@@ -1369,8 +1369,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                         }
                     }
                 }//for end
-                //traverse the queue
-                traverse();
+                //traverse the queue, one sub-directory for each call
+                while (traverse()) { }
             }
             else
             {
@@ -1649,8 +1649,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 m_objLogFile.Error("FATFileManager -> traverse() -> Read error");
             }
 
-            //recursion if subdir
-            traverse();
             return true;
         }
 
@@ -1659,7 +1657,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         /// </summary>
         /// <param name="p_clusterno"></param>
         /// <returns></returns>
-        public string GetClusterNo(uint p_clusterno)
+        public string GetClusterNo(string p_clusterno)
         {
 
             string s1 = p_clusterno.ToString();
@@ -1668,7 +1666,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             int posOfComma = s1.IndexOf(":");
 
             
-            string s2 = s1.Substring(0, posOfComma - 1);
+            string s2 = s1.Substring(0, posOfComma);
 
 
             return s2.ToString();
@@ -1679,7 +1677,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         /// </summary>
         /// <param name="p_clusterno"></param>
         /// <returns></returns>
-        public string GetFileEntryClusterNo(uint p_clusterno)
+        public string GetFileEntryClusterNo(string p_clusterno)
         {
 
             string s1 = p_clusterno.ToString();
@@ -1688,7 +1686,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             int posOfComma = s1.IndexOf(":");
 
            
-            string s3 = s1.Substring(posOfComma +1 , s1.Length);
+            string s3 = s1.Substring(posOfComma + 1, s1.Length - posOfComma - 1);
 
 
             return s3.ToString();
@@ -1874,7 +1872,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     bytesread += 0x200;
                     ReadBufferSize += 512;//increment buffer by 512 bytes
 
-                } while ((bytesread + bufferoffset) < m_objThreadParam.sizeofPartition);
+                } while ((bytesread + bufferoffset) < m_objThreadParam.sizeofPartition && !m_threadFlag);
 
                 m_objMediater.SetTreeView(p_orpNode, rootNode, m_objThreadParam.objPdata);
             }
@@ -1966,7 +1964,14 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             recordcount += 24;
                             objfilename = new ATTR_FILENAME();
                             byte filenamelength = buf[ptr + (long)(ulong)recordcount + 0x40];
-                            Marshal.Copy(buf, ptr + Convert.ToInt16(recordcount), ptrtobuff, 0x42 + (filenamelength * 2));
+                            try
+                            {
+                                Marshal.Copy(buf, ptr + Convert.ToInt16(recordcount), ptrtobuff, 0x42 + (filenamelength * 2));
+                            }
+                            catch (Exception)
+                            {
+                                break;
+                            }
 
                             recordcount -= 0x10;
                             //copy bytes from buffer object ATTR_FILENAME
@@ -2316,30 +2321,28 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
 
                             try
                             {
-                                if (objRow.type.Equals("System File"))
-                                {
-                                    m_objdtFiles.Rows.Add(new object[13] 
-                                                        { 
-                                                            null, /*icon*/
-                                                            objRow.file, 
-                                                            objRow.size, 
-                                                            objRow.type,
-                                                            objRow.cdate,
-                                                            p_sSeqNo, 
-                                                            objRow.mdate, 
-                                                            objRow.fileindex, 
-                                                            p_rootNode.FullPath,
-                                                            objRow.deleted, 
-                                                            objRow.offset, 
-                                                            objRow.drive1, 
-                                                            objRow.ntfsfat 
-                                                        });
-                                    m_objMediater.fileorfld = true;
-                                    m_objMediater.filefldname = objRow.file;
-                                    m_objMediater.deletedchk = objRow.deleted;
-                                    if (fileFound != null)
-                                        fileFound();
-                                }
+                                // every file whose folder is known, system file or not
+                                m_objdtFiles.Rows.Add(new object[13] 
+                                                    { 
+                                                        null, /*icon*/
+                                                        objRow.file, 
+                                                        objRow.size, 
+                                                        objRow.type,
+                                                        objRow.cdate,
+                                                        p_sSeqNo, 
+                                                        objRow.mdate, 
+                                                        objRow.fileindex, 
+                                                        p_rootNode.FullPath,
+                                                        objRow.deleted, 
+                                                        objRow.offset, 
+                                                        objRow.drive1, 
+                                                        objRow.ntfsfat 
+                                                    });
+                                m_objMediater.fileorfld = true;
+                                m_objMediater.filefldname = objRow.file;
+                                m_objMediater.deletedchk = objRow.deleted;
+                                if (fileFound != null)
+                                    fileFound();
                             }
                             catch (Exception)
                             {
@@ -2512,10 +2515,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     arr[2] = m_FATbuffer[ptr + 2];
                     arr[3] = m_FATbuffer[ptr + 3];
 
-                    if ((arr[0] == 0xff && arr[1] == 0xff && arr[2] == 0xff && arr[3] == 0x0f)
-                        || (arr[0] == 0xff && arr[1] == 0xff && arr[2] == 0xff && arr[3] == 0xff))
+                    uint value = BitConverter.ToUInt32(arr, 0) & 0x0FFFFFFF;
+                    // an end-of-chain or bad-cluster mark ends the chain, and so does a cluster it already holds
+                    if (value >= 0x0FFFFFF7 || p_ClusterChain.Contains(value))
                         break;
-                    uint value = BitConverter.ToUInt32(arr, 0);
 
                     if (value != 0)
                     {
@@ -2603,7 +2606,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             }
         }
 
-        public void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
+        public static void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
         {
             if(!(args.ExceptionObject is System.Threading.ThreadAbortException))
             {
