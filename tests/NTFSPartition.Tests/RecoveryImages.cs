@@ -7,15 +7,16 @@ using System.Windows.Forms;
 namespace PrinoVex.Recovery.NTFSPartition.Tests
 {
     /// <summary>
-    /// Disk 1 holds an NTFS partition (big.bin over several clusters, hello.txt, deleted gone.txt)
-    /// and a FAT32 one (hello.txt, deleted gone.txt, big.bin and another hello.txt in docs); disk 0
-    /// lists nothing.
+    /// Disk 1 holds an NTFS partition (big.bin over several clusters, frag.bin in three runs, hello.txt
+    /// in its MFT record, deleted gone.txt) and a FAT32 one (hello.txt, deleted gone.txt, big.bin and
+    /// another hello.txt in docs, empty folder Café); disk 0 lists nothing.
     /// </summary>
     public class RecoveryImages : IDisposable
     {
         public const int NTFS = 0;
         public const int FAT = 1;
         public readonly byte[] Big = DiskImages.RandomBytes(20000);
+        public readonly byte[] Frag = DiskImages.RandomBytes(7000000, 2);
         public readonly byte[] Hello = DiskImages.TextBytes();
         public readonly byte[] DocsHello = DiskImages.TextBytes("In docs.\r\n");
 
@@ -26,13 +27,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             DiskImages.NewFolder();
             string ntfs = DiskImages.MakeNtfs("ntfs.part");
+            // frag.bin grows past big.bin, which took the clusters after its first two, up to the
+            // partition's end (a middle run over 700 KiB) and on in free clusters before.
+            DiskImages.NtfsAdd(ntfs, "frag.bin", DiskImages.RandomBytes(5000, 2));
             DiskImages.NtfsAdd(ntfs, "big.bin", Big);
+            DiskImages.NtfsAdd(ntfs, "frag.bin", Frag);
             DiskImages.NtfsAdd(ntfs, "hello.txt", Hello);
             DiskImages.NtfsAdd(ntfs, "gone.txt", Hello);
             DiskImages.NtfsDelete(ntfs, "gone.txt");
             string fat = DiskImages.MakeFat32("fat.part");
             DiskImages.FatAdd(fat, "hello.txt", Hello);
             DiskImages.FatMkdir(fat, "docs");
+            DiskImages.FatMkdir(fat, "Café");
             DiskImages.FatAdd(fat, "docs/big.bin", Big);
             DiskImages.FatAdd(fat, "docs/hello.txt", DocsHello);
             DiskImages.FatAdd(fat, "gone.txt", Hello);
