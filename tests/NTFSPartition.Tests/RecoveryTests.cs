@@ -63,6 +63,13 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 PartitionData partition = m_images.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 DataRow big = RecoveryImages.File(partition, "big.bin");
+                if (p_row == RecoveryImages.NTFS)
+                {
+                    // A file held in its MFT record and a file in three runs.
+                    partition.saveFiles(new List<DataRow> { RecoveryImages.File(partition, "hello.txt"), RecoveryImages.File(partition, "frag.bin") }, folder);
+                    Assert.Equal(m_images.Hello, File.ReadAllBytes(folder + "hello.txt"));
+                    Assert.Equal(m_images.Frag, File.ReadAllBytes(folder + "frag.bin"));
+                }
                 partition.saveFiles(new List<DataRow> { big }, folder);
                 Assert.Equal(m_images.Big, File.ReadAllBytes(folder + big["File Name"]));
             });

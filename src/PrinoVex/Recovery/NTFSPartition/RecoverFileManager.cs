@@ -633,7 +633,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                             num5 += run.m_SizeinBytes;
                             numArray = null;
                             this.ReadFileData(out numArray, num4, p_size);
-                            num6 += p_size;
+                            num6 = p_size;
                             num4 += p_size;
                             while (num6 <= run.m_SizeinBytes)
                             {
@@ -682,7 +682,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             fixed (byte* numRef7 = numArray)
                             {
-                                int num9 = (int)(dwLen1 % ((ulong)p_size));
+                                int num9 = (int)((dwLen1 - num5) % ((ulong)p_size));
                                 if (num9 != 0)
                                 {
                                     WriteFile(handle, numRef7, num9, &p_nobytes, 0);
@@ -992,7 +992,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                     }
 
                                                     int numBytesWritten = 0;
-                                                    WriteFile(handle, numRef2, 1000, &numBytesWritten, 0);
+                                                    WriteFile(handle, numRef2, Math.Min(Convert.ToInt32(attribute.attr.resident.dwLength), buffer.Length), &numBytesWritten, 0);
                                                     SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
                                                     CloseHandle(handle);
                                                 }
