@@ -43,7 +43,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         }
 
         [Fact]
-        public void ExtractingAFoundFileWritesItsBytes()
+        public void ExtractingOrPreviewingAFoundFileWritesItsBytes()
         {
             Ui.Run(() =>
             {
@@ -52,6 +52,12 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 string folder = RecoveryImages.NewOutputFolder();
                 frmSearch.extract(new[] { ((DataRowView)frmSearch.resultGrid.Rows[0].DataBoundItem).Row }, folder);
                 Assert.Equal(m_images.Big, File.ReadAllBytes(folder + "big.bin"));
+
+                frmSearch = search(partition, "frag");
+                string copy = Path.Combine(Application.StartupPath, "temp", "sys_hdd_rec", "tempery.prinovex.files.frag.bin");
+                File.Delete(copy);
+                partition.previewRow(((DataRowView)frmSearch.resultGrid.Rows[0].DataBoundItem).Row, frmSearch);
+                Assert.Equal(m_images.Frag, File.ReadAllBytes(copy));
             });
         }
 

@@ -1339,6 +1339,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         structure = (BOOTSECTOR)Marshal.PtrToStructure(ptr, typeof(BOOTSECTOR));
                         ulong startindex = Convert.ToUInt64(structure.lng_MFTOffset);
                         m_clustersize = structure.by_ClusterSize;
+                        m_BytesPerSector = BitConverter.ToUInt16(structure.wd_SectorSize,0);
                         startindex = startindex * 512 * structure.by_ClusterSize;
                         ReadByteData threadParam;
                         if (m_useWMI)
