@@ -104,17 +104,19 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             });
         }
 
-        [Fact]
-        public void ASecondRecoveryReloadsTheSavedScan()
+        [Theory]
+        [InlineData(RecoveryImages.NTFS)]
+        [InlineData(RecoveryImages.FAT)]
+        public void ASecondRecoveryReloadsTheSavedScan(int p_row)
         {
             Ui.Run(() =>
             {
                 FrmPartition form = RecoveryImages.MainForm();
-                PartitionData first = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL);
+                PartitionData first = m_images.Recover(form, p_row, Message.WITHDEL);
                 string image = DiskImages.ImagePath(1);
                 try
                 {
-                    PartitionData second = m_images.Recover(form, RecoveryImages.NTFS, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
+                    PartitionData second = m_images.Recover(form, p_row, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
                     Assert.Equal(tree(first.DirStruct.Nodes[0].Nodes[0]), tree(second.DirStruct.Nodes[0].Nodes[0]));
                     Assert.Equal(files(first), files(second));
                 }

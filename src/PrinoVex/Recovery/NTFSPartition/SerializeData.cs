@@ -63,7 +63,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             FileStream fs = File.Open(fileName, FileMode.Create);
             fs.Close();
 
-            XmlTextWriter textWriter = new XmlTextWriter(fileName, System.Text.Encoding.ASCII);
+            XmlTextWriter textWriter = new XmlTextWriter(fileName, System.Text.Encoding.UTF8);
 
             textWriter.WriteStartDocument();
             textWriter.WriteStartElement("TreeView");
