@@ -130,6 +130,19 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             });
         }
 
+        [Fact]
+        public void DecliningToQuitBringsUpNoSaveMenu()
+        {
+            Ui.Run(() =>
+            {
+                FrmPartition form = RecoveryImages.MainForm();
+                Ui.Answer = DialogResult.No;
+                form.Close();
+                // Nothing is recovered yet, so there is nothing to save.
+                Assert.False(((ToolStripMenuItem)form.MainMenuStrip.Items[0]).DropDownItems["saveToolStripMenuItem"].Available);
+            });
+        }
+
         private static string tree(TreeNode p_node)
         {
             string text = p_node.Text + "(";

@@ -1145,9 +1145,6 @@ namespace PrinoVex.Recovery.NTFSPartition
                 DialogResult confirmResult = Util.ShowAlert(DllImportClass.DIALOGCAPTION, "Do you want to quit the application?", Choice.YESNO);
                 if (confirmResult == DialogResult.No)
                 {
-                    // When the user declines to quit, the menu and toolbar are re-enabled before
-                    // the close is cancelled, so the window is usable again.
-                    this.enableControls(true);
                     Application.DoEvents();
                     e.Cancel = true;
                 }
