@@ -172,7 +172,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                 {
                     return true;
                 }
-                while (true)
+                ulong num5 = (ulong)BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0) * this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster;
+                while (((ulong)this.m_FATClusterList.Count * num5 < p_size) && ((ulong)p_StartClusterNo * 4 + 3 < (ulong)this.m_partData.m_objFAT.m_FATbuffer.Length))
                 {
                     offset = p_StartClusterNo * 4;
                     byte[] buffer1 = new byte[4];
@@ -180,7 +181,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     buffer1[1] = this.m_partData.m_objFAT.m_FATbuffer[offset + 1];
                     buffer1[2] = this.m_partData.m_objFAT.m_FATbuffer[offset + 2];
                     buffer1[3] = this.m_partData.m_objFAT.m_FATbuffer[offset + 3];
-                    if ((((buffer1[0] == 0xff) && (buffer1[1] == 0xff)) && (buffer1[2] == 0xff)) || ((((buffer1[0] == 0) && (buffer1[1] == 0)) && ((buffer1[2] == 0) && (buffer1[3] == 0)))))
+                    if ((((buffer1[0] >= 0xf8) && (buffer1[1] == 0xff)) && ((buffer1[2] == 0xff) && ((buffer1[3] & 0x0f) == 0x0f))) || ((((buffer1[0] == 0) && (buffer1[1] == 0)) && ((buffer1[2] == 0) && (buffer1[3] == 0)))))
                     {
                         break;
                     }
