@@ -762,7 +762,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             threadParam = new ReadByteData(this.m_driveName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset));
                         }
-                        threadParam = new ReadByteData(this.m_partName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset) + 512);
+                        else
+                        {
+                            threadParam = new ReadByteData(this.m_partName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset) + 512);
+                        }
                     }
                     else if (Convert.ToUInt64(m_partoffset) == 0)
                     {
