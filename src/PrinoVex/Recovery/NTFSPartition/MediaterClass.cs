@@ -93,9 +93,9 @@ namespace PrinoVex.Recovery.NTFSPartition
             if (rootNode != null)
             {
                 
-                // The tree is searched again only when both the text and the tag differ from the
-                // cached root; a match on either one keeps the cached node.
-                if (rootNode.Text.Equals(objrootNodeTemp.Text) == false && rootNode.Tag.Equals(objrootNodeTemp.Tag) == false)
+                // The tree is searched again when the text or the tag differs from the cached root;
+                // only a match on both keeps the cached node.
+                if (rootNode.Text.Equals(objrootNodeTemp.Text) == false || ((NodeData)rootNode.Tag).Tag.Equals(p_rootTag) == false)
                 {
                     rootNode = searchRootNode(objcurrPData.DirStruct.Nodes, objrootNodeTemp);
                 }
