@@ -211,7 +211,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 return false;
             }
-            if (((ulong)(this.m_FATClusterList.Count * num2)) < num2)
+            if (((ulong)(this.m_FATClusterList.Count * num2)) < p_size)
             {
                 return false;
             }
@@ -291,6 +291,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 m_objLogFile.Error("RecoverFileManager -> ReadFileData" + e.Message);
                 p_buffer = null;
+                return false;
             }
             return true;
         }
@@ -530,9 +531,9 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         unsafe public bool ReadRaw(ulong n64LCN, ulong dwLen1, byte cluster_size, string drive_name, string tempP, string filename)
         {
+            IntPtr handle = new IntPtr(-1);
             try
             {
-                IntPtr handle;
                 int p_nobytes = 0;
                 ulong num3 = dwLen1;
                 uint p_size = 716800;
@@ -698,6 +699,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             catch (Exception e)
             {
                 m_objLogFile.Error(" RecoverFileManager -> ReadRaw() -> " + e.Message);
+                CloseHandle(handle);
+                return false;
             }
             return true;
         }
@@ -959,7 +962,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         str = str.Substring(0, 10);
                                                         str = str + ext;
                                                     }
-                                                    handle = CreateFile(path,
+                                                    handle = CreateFile(tempP + str,
                                                         GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
                                                     char[] Path1 = Path.GetInvalidFileNameChars();
                                                     if (handle.ToInt64() == -1)
@@ -1533,8 +1536,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         int num7 = (int)(p_size - (num3 - num6));
                         WriteFile(handle, numRef2, num7, &p_nobytes, 0);
                     }
-                    CloseHandle(handle);
                 }
+                CloseHandle(handle);
                 if (this.saveHandler != null)
                 {
                     this.saveHandler();
@@ -1615,8 +1618,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         int num10 = (int)(p_size - (num3 - num9));
                         WriteFile(handle, numRef2, num10, &p_nobytes, 0);
                     }
-                    CloseHandle(handle);
                 }
+                CloseHandle(handle);
                 if (this.saveHandler != null)
                 {
                     this.saveHandler();
