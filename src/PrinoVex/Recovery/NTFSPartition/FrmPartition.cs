@@ -935,6 +935,11 @@ namespace PrinoVex.Recovery.NTFSPartition
             // The menu and toolbar stay disabled until PartitionData raises enableMainFormContols.
             // If that event never fires, the window stays locked.
             this.disableControls();
+            // The previous view is off screen since Scan showed the drive list.
+            if (this.g_PartitionCtrl != null)
+            {
+                this.g_PartitionCtrl.Dispose();
+            }
             this.g_PartitionCtrl = new PartitionData(p_driveInfo);
             this.g_PartitionCtrl.searchEvent += new PartitionData.doSearch(this.searchtoolStripButton_Click);
             this.g_PartitionCtrl.enableMainFormContols += new PartitionData.doEnable(this.enableControls);
@@ -1221,6 +1226,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     frmSearch.Text = Message.CAPTION + " - " + Message.VERSIONTYPE;
                     frmSearch.DiskData = g_PartitionCtrl.FileInfoDataSet;
                     frmSearch.ShowDialog(this);
+                    frmSearch.Dispose();
                 }
             }
             catch (Exception)
@@ -1251,9 +1257,6 @@ namespace PrinoVex.Recovery.NTFSPartition
             // These handlers assume g_PartitionCtrl is already set. The Save menu is shown only
             // through enableControls after a partition is read.
             this.g_PartitionCtrl.recoverToolStripMenuItem_Click(sender, e);
-            // The success message is shown as soon as the call returns, whatever the extraction
-            // did.
-            Util.ShowAlert(DllImportClass.DIALOGCAPTION, "All the files are extracted succesfully", Choice.OK);
         }
 
         private void fileToolStripMenuItem_Click(object sender, EventArgs e)

@@ -336,6 +336,10 @@ namespace PrinoVex.Recovery.NTFSPartition
             if (folder != null)
             {
                 this.saveFolder(this.DirStruct.SelectedNode, folder);
+                if (!RecoverFileManager.chthreadflag)
+                {
+                    Util.ShowAlert(DllImportClass.DIALOGCAPTION, "All the files are extracted succesfully", Choice.OK);
+                }
             }
         }
 
