@@ -23,10 +23,9 @@ namespace PrinoVex.Recovery.NTFSPartition
             fileName = string.Empty;
             try
             {
-                // Names longer than two characters lose their first four characters ("ABCDEFG"
-                // gives "EFG.scan"). A three-character name makes Remove throw, which is swallowed
-                // and leaves fileName empty.
-                if (p_PartName.Length > 2)
+                // Names longer than four characters lose their first four characters ("ABCDEFG"
+                // gives "EFG.scan"); shorter names are kept whole.
+                if (p_PartName.Length > 4)
                     fileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\SaveFiles\\" + p_PartName.Remove(0, 4) + ".scan";
                 else
                     fileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\SaveFiles\\" + p_PartName + ".scan";
@@ -144,7 +143,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 // Applies the same four-character trim as the constructor, so the table name
                 // matches the one used when saving.
-                if (p_count.Length > 2)
+                if (p_count.Length > 4)
                     p_count = p_count.Remove(0, 4);
 
                 // ReadXml matches row elements by table name. This name must equal the TableName
