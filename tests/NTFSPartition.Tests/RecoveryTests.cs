@@ -63,6 +63,13 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), p_row, Message.WITHOUTDEL);
                 string folder = RecoveryImages.NewOutputFolder();
                 DataRow big = RecoveryImages.File(partition, "big.bin");
+                if (p_row == RecoveryImages.NTFS)
+                {
+                    // A file held in its MFT record and a file in three runs.
+                    partition.saveFiles(new List<DataRow> { RecoveryImages.File(partition, "hello.txt"), RecoveryImages.File(partition, "frag.bin") }, folder);
+                    Assert.Equal(m_images.Hello, File.ReadAllBytes(folder + "hello.txt"));
+                    Assert.Equal(m_images.Frag, File.ReadAllBytes(folder + "frag.bin"));
+                }
                 partition.saveFiles(new List<DataRow> { big }, folder);
                 Assert.Equal(m_images.Big, File.ReadAllBytes(folder + big["File Name"]));
             });
@@ -97,19 +104,20 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             });
         }
 
-        [Fact]
-        public void ASecondRecoveryReloadsTheSavedScan()
+        [Theory]
+        [InlineData(RecoveryImages.NTFS)]
+        [InlineData(RecoveryImages.FAT)]
+        public void ASecondRecoveryReloadsTheSavedScan(int p_row)
         {
             Ui.Run(() =>
             {
                 FrmPartition form = RecoveryImages.MainForm();
-                PartitionData first = RecoveryImages.Recover(form, RecoveryImages.NTFS, Message.WITHDEL);
+                PartitionData first = RecoveryImages.Recover(form, p_row, Message.WITHDEL);
                 string image = DiskImages.ImagePath(1);
+                PartitionData second;
                 try
                 {
-                    PartitionData second = RecoveryImages.Recover(form, RecoveryImages.NTFS, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
-                    Assert.Equal(tree(first.DirStruct.Nodes[0].Nodes[0]), tree(second.DirStruct.Nodes[0].Nodes[0]));
-                    Assert.Equal(files(first), files(second));
+                    second = RecoveryImages.Recover(form, p_row, Message.WITHDEL, true, () => File.Move(image, image + ".away"));
                 }
                 finally
                 {
@@ -118,6 +126,27 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                         File.Move(image + ".away", image);
                     }
                 }
+                Assert.Equal(tree(first.DirStruct.Nodes[0].Nodes[0]), tree(second.DirStruct.Nodes[0].Nodes[0]));
+                Assert.Equal(files(first), files(second));
+
+                // Files are saved from the reloaded scan as from the scan.
+                string folder = RecoveryImages.NewOutputFolder();
+                DataRow big = RecoveryImages.File(second, "big.bin");
+                second.saveFiles(new List<DataRow> { big }, folder);
+                Assert.Equal(m_images.Big, File.ReadAllBytes(folder + big["File Name"]));
+            });
+        }
+
+        [Fact]
+        public void DecliningToQuitBringsUpNoSaveMenu()
+        {
+            Ui.Run(() =>
+            {
+                FrmPartition form = RecoveryImages.MainForm();
+                Ui.Answer = DialogResult.No;
+                form.Close();
+                // Nothing is recovered yet, so there is nothing to save.
+                Assert.False(((ToolStripMenuItem)form.MainMenuStrip.Items[0]).DropDownItems["saveToolStripMenuItem"].Available);
             });
         }
 

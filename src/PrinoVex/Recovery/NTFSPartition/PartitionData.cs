@@ -336,6 +336,10 @@ namespace PrinoVex.Recovery.NTFSPartition
             if (folder != null)
             {
                 this.saveFolder(this.DirStruct.SelectedNode, folder);
+                if (!RecoverFileManager.chthreadflag)
+                {
+                    Util.ShowAlert(DllImportClass.DIALOGCAPTION, "All the files are extracted succesfully", Choice.OK);
+                }
             }
         }
 
@@ -462,6 +466,12 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         private RecoverFileManager recoverFileManager(DataRow p_row, object p_owner)
         {
+            // Saving and preview read the FAT boot sector and the FAT, which a reloaded scan has not read.
+            if (this.m_objFAT == null && this.m_PartitionInfo.partitionType.Equals("FAT32 Partition"))
+            {
+                this.m_objFAT = new FATFileManager(this.FileListTable, this);
+                this.m_objFAT.ReadBootSectorAndFAT(this.m_PartitionInfo.Device, this.partoffset);
+            }
             return new RecoverFileManager(this.m_PartitionInfo.Name, p_row["PartitionName"].ToString(), Convert.ToUInt64(p_row["FileIndex"]), false, p_owner, this.partoffset, !(bool)p_row["TypeofPartition"]);
         }
 

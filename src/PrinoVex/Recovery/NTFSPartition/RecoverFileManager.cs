@@ -94,7 +94,9 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             this.m_objMediater = new MediaterClass();
             XmlConfigurator.Configure();
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(this.WorkerThreadHandler);
+            // one handler for the process, however many managers are made
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(WorkerThreadHandler);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(WorkerThreadHandler);
             this.registerEvents();
             if (p_chFat)
             {
@@ -147,7 +149,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             stopPrgHandler += new FileFldFound(this.RecoverFileManager_stopPrg);
         }
 
-        private void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
+        private static void WorkerThreadHandler(object sender, UnhandledExceptionEventArgs args)
         {
             if (!(args.ExceptionObject is ThreadAbortException))
             {
@@ -172,7 +174,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                 {
                     return true;
                 }
-                while (true)
+                ulong num5 = (ulong)BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0) * this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster;
+                while (((ulong)this.m_FATClusterList.Count * num5 < p_size) && ((ulong)p_StartClusterNo * 4 + 3 < (ulong)this.m_partData.m_objFAT.m_FATbuffer.Length))
                 {
                     offset = p_StartClusterNo * 4;
                     byte[] buffer1 = new byte[4];
@@ -180,7 +183,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     buffer1[1] = this.m_partData.m_objFAT.m_FATbuffer[offset + 1];
                     buffer1[2] = this.m_partData.m_objFAT.m_FATbuffer[offset + 2];
                     buffer1[3] = this.m_partData.m_objFAT.m_FATbuffer[offset + 3];
-                    if ((((buffer1[0] == 0xff) && (buffer1[1] == 0xff)) && (buffer1[2] == 0xff)) || ((((buffer1[0] == 0) && (buffer1[1] == 0)) && ((buffer1[2] == 0) && (buffer1[3] == 0)))))
+                    if ((((buffer1[0] >= 0xf8) && (buffer1[1] == 0xff)) && ((buffer1[2] == 0xff) && ((buffer1[3] & 0x0f) == 0x0f))) || ((((buffer1[0] == 0) && (buffer1[1] == 0)) && ((buffer1[2] == 0) && (buffer1[3] == 0)))))
                     {
                         break;
                     }
@@ -210,7 +213,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 return false;
             }
-            if (((ulong)(this.m_FATClusterList.Count * num2)) < num2)
+            if (((ulong)(this.m_FATClusterList.Count * num2)) < p_size)
             {
                 return false;
             }
@@ -290,6 +293,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 m_objLogFile.Error("RecoverFileManager -> ReadFileData" + e.Message);
                 p_buffer = null;
+                return false;
             }
             return true;
         }
@@ -529,9 +533,9 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         unsafe public bool ReadRaw(ulong n64LCN, ulong dwLen1, byte cluster_size, string drive_name, string tempP, string filename)
         {
+            IntPtr handle = new IntPtr(-1);
             try
             {
-                IntPtr handle;
                 int p_nobytes = 0;
                 ulong num3 = dwLen1;
                 uint p_size = 716800;
@@ -633,7 +637,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                             num5 += run.m_SizeinBytes;
                             numArray = null;
                             this.ReadFileData(out numArray, num4, p_size);
-                            num6 += p_size;
+                            num6 = p_size;
                             num4 += p_size;
                             while (num6 <= run.m_SizeinBytes)
                             {
@@ -682,7 +686,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             fixed (byte* numRef7 = numArray)
                             {
-                                int num9 = (int)(dwLen1 % ((ulong)p_size));
+                                int num9 = (int)((dwLen1 - num5) % ((ulong)p_size));
                                 if (num9 != 0)
                                 {
                                     WriteFile(handle, numRef7, num9, &p_nobytes, 0);
@@ -697,6 +701,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             catch (Exception e)
             {
                 m_objLogFile.Error(" RecoverFileManager -> ReadRaw() -> " + e.Message);
+                CloseHandle(handle);
+                return false;
             }
             return true;
         }
@@ -761,7 +767,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             threadParam = new ReadByteData(this.m_driveName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset));
                         }
-                        threadParam = new ReadByteData(this.m_partName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset) + 512);
+                        else
+                        {
+                            threadParam = new ReadByteData(this.m_partName, this.fileindex, this.m_partData, extractFlag, this.t_Path, Convert.ToUInt64(m_partoffset) + 512);
+                        }
                     }
                     else if (Convert.ToUInt64(m_partoffset) == 0)
                     {
@@ -955,7 +964,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         str = str.Substring(0, 10);
                                                         str = str + ext;
                                                     }
-                                                    handle = CreateFile(path,
+                                                    handle = CreateFile(tempP + str,
                                                         GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
                                                     char[] Path1 = Path.GetInvalidFileNameChars();
                                                     if (handle.ToInt64() == -1)
@@ -992,7 +1001,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                     }
 
                                                     int numBytesWritten = 0;
-                                                    WriteFile(handle, numRef2, 1000, &numBytesWritten, 0);
+                                                    WriteFile(handle, numRef2, Math.Min(Convert.ToInt32(attribute.attr.resident.dwLength), buffer.Length), &numBytesWritten, 0);
                                                     SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
                                                     CloseHandle(handle);
                                                 }
@@ -1339,6 +1348,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         structure = (BOOTSECTOR)Marshal.PtrToStructure(ptr, typeof(BOOTSECTOR));
                         ulong startindex = Convert.ToUInt64(structure.lng_MFTOffset);
                         m_clustersize = structure.by_ClusterSize;
+                        m_BytesPerSector = BitConverter.ToUInt16(structure.wd_SectorSize,0);
                         startindex = startindex * 512 * structure.by_ClusterSize;
                         ReadByteData threadParam;
                         if (m_useWMI)
@@ -1528,8 +1538,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         int num7 = (int)(p_size - (num3 - num6));
                         WriteFile(handle, numRef2, num7, &p_nobytes, 0);
                     }
-                    CloseHandle(handle);
                 }
+                CloseHandle(handle);
                 if (this.saveHandler != null)
                 {
                     this.saveHandler();
@@ -1610,8 +1620,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         int num10 = (int)(p_size - (num3 - num9));
                         WriteFile(handle, numRef2, num10, &p_nobytes, 0);
                     }
-                    CloseHandle(handle);
                 }
+                CloseHandle(handle);
                 if (this.saveHandler != null)
                 {
                     this.saveHandler();

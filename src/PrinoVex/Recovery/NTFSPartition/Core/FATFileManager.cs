@@ -205,6 +205,27 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         }
 
         /// <summary>
+        /// Reads the boot sector and the FAT that saving and preview use, as ScanPartition and
+        /// ReadFATCompletely do, without a scan: for a scan reloaded from its saved copy.
+        /// </summary>
+        /// <param name="p_drive">Drive name</param>
+        /// <param name="p_offset">offset of the partition</param>
+        /// <returns></returns>
+        public unsafe bool ReadBootSectorAndFAT(string p_drive, string p_offset)
+        {
+            m_driveName = p_drive;
+            byte[] buff;
+            if (!ReadFileData(out buff, Convert.ToUInt64(p_offset) + 3072, 512))
+                return false;
+            fixed (byte* p = buff)
+            {
+                m_fat_boot_sector = (FATBootSector)Marshal.PtrToStructure(new IntPtr(p), typeof(FATBootSector));
+            }
+            ulong BytePerSec = BitConverter.ToUInt16(m_fat_boot_sector.BytePerSector, 0);
+            return ReadFileData(out m_FATbuffer, Convert.ToUInt64(p_offset) + (m_fat_boot_sector.ReservedSectorCount + m_fat_boot_sector.SectorPerFAT) * BytePerSec, m_fat_boot_sector.SectorPerFAT * BytePerSec);
+        }
+
+        /// <summary>
         /// Method invoked by the NTFSExplorer.cs to read the FAT partition
         /// </summary>
         /// <param name="p_partitionname"></param>
