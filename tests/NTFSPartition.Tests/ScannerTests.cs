@@ -10,7 +10,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
 {
     /// <summary>
     /// Disk 1 holds a FAT32 partition without a volume label whose root holds FIRST.TXT, the folder
-    /// DIR with INNER.TXT (the FAT gives DIR's cluster as its own next cluster) and LATER.TXT; a
+    /// DIR with INNER.TXT and LATER.TXT (the FAT gives the one cluster of DIR and of LATER.TXT as its
+    /// own next cluster); a
     /// FAT32 partition whose free space holds the file records of an earlier NTFS, old.txt among them;
     /// and a FAT32 partition of 4 KB clusters whose folder T holds A1 to A126, each holding B1 to B126.
     /// </summary>
@@ -29,7 +30,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             DiskImages.FatMkdir(plain, "DIR");
             DiskImages.FatAdd(plain, "DIR/INNER.TXT", DiskImages.TextBytes());
             DiskImages.FatAdd(plain, "LATER.TXT", DiskImages.TextBytes());
-            loopFolderChain(plain, "DIR        ");
+            loopChain(plain, "DIR        ");
+            loopChain(plain, "LATER   TXT");
             string ntfs = DiskImages.MakeNtfs("old.part");
             DiskImages.NtfsAdd(ntfs, "old.txt", DiskImages.TextBytes());
             string overNtfs = DiskImages.MakeFat32("over.part");
@@ -41,8 +43,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             DiskImages.MakeDisk(1, new P(plain, 0xC), new P(overNtfs, 0xC), new P(manyFolders, 0xC));
         }
 
-        /// <summary>Points the FAT entries of the root folder p_name (8.3, padded) at its own cluster.</summary>
-        private static void loopFolderChain(string p_part, string p_name)
+        /// <summary>Points the FAT entries of the root entry p_name (8.3, padded) at its own first cluster.</summary>
+        private static void loopChain(string p_part, string p_name)
         {
             using (FileStream stream = new FileStream(p_part, FileMode.Open, FileAccess.ReadWrite))
             {
@@ -67,7 +69,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                     }
                 }
             }
-            throw new InvalidOperationException("No folder " + p_name);
+            throw new InvalidOperationException("No entry " + p_name);
         }
 
         /// <summary>Copies the first 100 file records of the NTFS partition p_ntfs into p_part at p_offset.</summary>
@@ -101,7 +103,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         }
 
         [Fact]
-        public void AFat32RootListsItsFilesBeforeAndAfterAFolderWhoseChainLoops()
+        public void AFat32RootListsItsFilesAroundAFolderAndSavesThemWhenTheirChainsLoop()
         {
             Ui.Run(() =>
             {
@@ -115,6 +117,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
                 }
                 rows.Sort();
                 Assert.Equal(new[] { "FIRST.TXT in " + root, "INNER.TXT in " + folder, "LATER.TXT in " + root }, rows);
+
+                string saved = RecoveryImages.NewOutputFolder();
+                partition.saveFiles(new List<DataRow> { RecoveryImages.File(partition, "LATER.TXT") }, saved);
+                Assert.Equal(DiskImages.TextBytes(), File.ReadAllBytes(saved + "LATER.TXT"));
             });
         }
 
