@@ -53,9 +53,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         /// <summary>
         /// Recovers partition row p_row in p_mode through the main window: its Scan button, its drive
         /// list's row and button; waits for the scan to end and returns the main window's partition view.
-        /// Saved scans are removed first unless p_keepSaved; p_listed runs once the drive list shows.
+        /// Saved scans are removed first unless p_keepSaved; p_listed runs once the drive list shows,
+        /// p_started once the scan has started, with the new partition view.
         /// </summary>
-        public static PartitionData Recover(FrmPartition p_form, int p_row, string p_mode, bool p_keepSaved = false, Action p_listed = null)
+        public static PartitionData Recover(FrmPartition p_form, int p_row, string p_mode, bool p_keepSaved = false, Action p_listed = null, Action<PartitionData> p_started = null)
         {
             if (!p_keepSaved)
             {
@@ -74,6 +75,10 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             Button button = p_mode == Message.WITHOUTDEL ? list.withoutDeletedButton : p_mode == Message.WITHDEL ? list.withDeletedButton : list.formatButton;
             PartitionData previous = p_form.g_PartitionCtrl;
             button.PerformClick();
+            if (p_started != null)
+            {
+                p_started(p_form.g_PartitionCtrl);
+            }
             Ui.WaitFor(() => p_form.g_PartitionCtrl != previous && p_form.g_mainToolStrip.Enabled);
             return p_form.g_PartitionCtrl;
         }

@@ -11,9 +11,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
     /// <summary>
     /// Disk 1 holds a FAT32 partition without a volume label whose root holds FIRST.TXT, the folder
     /// DIR with INNER.TXT and LATER.TXT (the FAT gives the one cluster of DIR and of LATER.TXT as its
-    /// own next cluster); a
-    /// FAT32 partition whose free space holds the file records of an earlier NTFS, old.txt among them;
-    /// and a FAT32 partition of 4 KB clusters whose folder T holds A1 to A126, each holding B1 to B126.
+    /// own next cluster); a FAT32 partition whose free space holds the file records of an earlier NTFS,
+    /// old.txt among them; and a FAT32 partition of 4 KB clusters whose folder T holds A1 to A126, each
+    /// holding B1 to B126.
     /// </summary>
     public class ScannerImages : IDisposable
     {
@@ -98,10 +98,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
 
     public class ScannerTests : IClassFixture<ScannerImages>
     {
-        public ScannerTests(ScannerImages p_images)
-        {
-        }
-
         [Fact]
         public void AFat32RootListsItsFilesAroundAFolderAndSavesThemWhenTheirChainsLoop()
         {
@@ -153,20 +149,14 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         {
             Ui.Run(() =>
             {
-                FrmPartition form = RecoveryImages.MainForm();
-                foreach (string file in Directory.GetFiles(RecoveryImages.SaveFiles))
-                {
-                    File.Delete(file);
-                }
-                form.scantoolStripButton.PerformClick();
-                form.g_objDriveList.partitionGrid.CurrentCell = form.g_objDriveList.partitionGrid.Rows[ScannerImages.OverNtfs].Cells[0];
-                form.g_objDriveList.formatButton.PerformClick();
-                PartitionData partition = form.g_PartitionCtrl;
-                Ui.WaitFor(() => partition.pgCtrl.Visible);
                 // The stop ends the scan UI once, and the scanner again when its loop ends.
                 int ends = 0;
-                Progress.EnableCloseButton += () => ends++;
-                partition.m_objFAT.Stop(false);
+                PartitionData partition = RecoveryImages.Recover(RecoveryImages.MainForm(), ScannerImages.OverNtfs, Message.FORMAT, p_started: p_partition =>
+                {
+                    Ui.WaitFor(() => p_partition.pgCtrl.Visible);
+                    Progress.EnableCloseButton += () => ends++;
+                    p_partition.m_objFAT.Stop(false);
+                });
                 Ui.WaitFor(() => ends == 2);
                 Assert.Null(RecoveryImages.File(partition, "old.txt"));
             });
