@@ -1084,7 +1084,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             }
                                                             else
                                                             {
-                                                                Font fnt = new System.Drawing.Font("Verdana", 10F, FontStyle.Strikeout); ;
+                                                                Font fnt = new System.Drawing.Font("Verdana", 8.25F, FontStyle.Strikeout);
+                                                                nFileNode.NodeFont = fnt;
                                                                 nFileNode.ForeColor = Color.Red;
                                                                 nFileNode.ImageIndex = 7;
                                                                 nFileNode.SelectedImageIndex = 7;

@@ -118,162 +118,169 @@ namespace PrinoVex.Recovery.NTFSPartition
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
                 IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, 1, IntPtr.Zero, 3, 0x20000000, IntPtr.Zero);
                 int i = 1;
-                if (MBRHandle.ToInt32() != -1)
+                try
                 {
-                    int dwrd_ReadCount = 0;
-                    byte[] MBRByteArray = new byte[512];
-                    HDDpath[count] = @"\\.\PhysicalDrive" + count;
-                    // Partition counter; starts at 1, so i-1 is the number of partitions recorded.
-                    i = 1;
-                    unsafe
+                    if (MBRHandle.ToInt32() != -1)
                     {
-                        fixed (byte* ptr_SectorData = MBRByteArray)
+                        int dwrd_ReadCount = 0;
+                        byte[] MBRByteArray = new byte[512];
+                        HDDpath[count] = @"\\.\PhysicalDrive" + count;
+                        // Partition counter; starts at 1, so i-1 is the number of partitions recorded.
+                        i = 1;
+                        unsafe
                         {
-                            MBR_STRUTURE_VOLUME_NO VolumeNum = new MBR_STRUTURE_VOLUME_NO();
-                            MBR_STRUCTURE_PARTITION_TBL partiontable = new MBR_STRUCTURE_PARTITION_TBL();
-                            UInt64 partitionOffset = 0, partitionSize = 0;
-                            string volname = "";
-                            DllImportClass.ReadFile(MBRHandle, ptr_SectorData, 512, &dwrd_ReadCount, 0);
-                            IntPtr ptrtoMBRByteArray = new IntPtr(ptr_SectorData);
-                            // Treats the sector as a FAT32 volume boot record when it has that
-                            // jump/OEM signature and ends in 0x55AA. This is the case for an
-                            // unpartitioned removable disk.
-                            if (MBRByteArray[0] == 0xEB && MBRByteArray[1] == 0x58 && MBRByteArray[2] == 0x90 && MBRByteArray[3] == 0x4D && MBRByteArray[4] == 0x53 && MBRByteArray[5] == 0x44 && MBRByteArray[6] == 0x4F && MBRByteArray[7] == 0x53 && MBRByteArray[8] == 0x35 && MBRByteArray[9] == 0x2E && MBRByteArray[10] == 0x30 && MBRByteArray[510] == 0x55 && MBRByteArray[511] == 0xAA)
+                            fixed (byte* ptr_SectorData = MBRByteArray)
                             {
-                                PrinoVex.Recovery.NTFSPartition.Core.FATBootSector FATBS = new PrinoVex.Recovery.NTFSPartition.Core.FATBootSector();
-                                // The source and destination are the same pinned buffer, so these
-                                // copies only re-lay bytes before PtrToStructure reads them.
-                                Marshal.Copy(MBRByteArray, 0, ptrtoMBRByteArray, 90);
-                                FATBS = (PrinoVex.Recovery.NTFSPartition.Core.FATBootSector)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(PrinoVex.Recovery.NTFSPartition.Core.FATBootSector));
-                                // TotalSectors times 512, e.g. 15,728,640 sectors gives
-                                // 8,053,063,680 bytes, reported as 7 GiB after integer division.
-                                partitionSize = (UInt64)FATBS.TotalSectors * 512;
-                                volname += hs[Device].ToString();
-                                // Drops the trailing colon from the logical drive name, e.g. "E:"
-                                // becomes "E"; throws if the name has no colon.
-                                volname = volname.Remove(volname.LastIndexOf(':'));
-                                partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), partitionOffset.ToString(), partitionSize, Device);
-                                i++;
-                            }
-                            else
-                            {
-                                // MBR layout: boot code first, then the 4-byte disk signature at
-                                // 440, then four 16-byte partition entries at 446.
-                                Marshal.Copy(MBRByteArray, 0, ptrtoMBRByteArray, 439);
-                                MBR_STRUCTURE_EXE_CODE ExeCode = (MBR_STRUCTURE_EXE_CODE)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUCTURE_EXE_CODE));
-                                Marshal.Copy(MBRByteArray, 440, ptrtoMBRByteArray, 4);
-                                VolumeNum = (MBR_STRUTURE_VOLUME_NO)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUTURE_VOLUME_NO));
-                                Marshal.Copy(MBRByteArray, 446, ptrtoMBRByteArray, 16 * 4);
-                                partiontable = (MBR_STRUCTURE_PARTITION_TBL)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUCTURE_PARTITION_TBL));
-                                foreach (PARTITIONENTRY pEntry in partiontable.partition)
+                                MBR_STRUTURE_VOLUME_NO VolumeNum = new MBR_STRUTURE_VOLUME_NO();
+                                MBR_STRUCTURE_PARTITION_TBL partiontable = new MBR_STRUCTURE_PARTITION_TBL();
+                                UInt64 partitionOffset = 0, partitionSize = 0;
+                                string volname = "";
+                                DllImportClass.ReadFile(MBRHandle, ptr_SectorData, 512, &dwrd_ReadCount, 0);
+                                IntPtr ptrtoMBRByteArray = new IntPtr(ptr_SectorData);
+                                // Treats the sector as a FAT32 volume boot record when it has that
+                                // jump/OEM signature and ends in 0x55AA. This is the case for an
+                                // unpartitioned removable disk.
+                                if (MBRByteArray[0] == 0xEB && MBRByteArray[1] == 0x58 && MBRByteArray[2] == 0x90 && MBRByteArray[3] == 0x4D && MBRByteArray[4] == 0x53 && MBRByteArray[5] == 0x44 && MBRByteArray[6] == 0x4F && MBRByteArray[7] == 0x53 && MBRByteArray[8] == 0x35 && MBRByteArray[9] == 0x2E && MBRByteArray[10] == 0x30 && MBRByteArray[510] == 0x55 && MBRByteArray[511] == 0xAA)
                                 {
-                                    // Disk signature as hyphenated hex, e.g. bytes 78 56 34 12
-                                    // give "78-56-34-12". MountedDevices values for MBR volumes
-                                    // begin with it.
-                                    string compdrive = compdrive = BitConverter.ToString(VolumeNum.dwd_VolumeNo);
-                                    partitionOffset = Convert.ToUInt64(pEntry.dwd_PartitionOffest) * 512;
-                                    partitionSize = Convert.ToUInt64(pEntry.dwd_PartitionSize) * 512;
-                                    if (pEntry.by_PartitionType != 0)
+                                    PrinoVex.Recovery.NTFSPartition.Core.FATBootSector FATBS = new PrinoVex.Recovery.NTFSPartition.Core.FATBootSector();
+                                    // The source and destination are the same pinned buffer, so these
+                                    // copies only re-lay bytes before PtrToStructure reads them.
+                                    Marshal.Copy(MBRByteArray, 0, ptrtoMBRByteArray, 90);
+                                    FATBS = (PrinoVex.Recovery.NTFSPartition.Core.FATBootSector)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(PrinoVex.Recovery.NTFSPartition.Core.FATBootSector));
+                                    // TotalSectors times 512, e.g. 15,728,640 sectors gives
+                                    // 8,053,063,680 bytes, reported as 7 GiB after integer division.
+                                    partitionSize = (UInt64)FATBS.TotalSectors * 512;
+                                    volname += hs[Device].ToString();
+                                    // Drops the trailing colon from the logical drive name, e.g. "E:"
+                                    // becomes "E"; throws if the name has no colon.
+                                    volname = volname.Remove(volname.LastIndexOf(':'));
+                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), partitionOffset.ToString(), partitionSize, Device);
+                                    i++;
+                                }
+                                else
+                                {
+                                    // MBR layout: boot code first, then the 4-byte disk signature at
+                                    // 440, then four 16-byte partition entries at 446.
+                                    Marshal.Copy(MBRByteArray, 0, ptrtoMBRByteArray, 439);
+                                    MBR_STRUCTURE_EXE_CODE ExeCode = (MBR_STRUCTURE_EXE_CODE)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUCTURE_EXE_CODE));
+                                    Marshal.Copy(MBRByteArray, 440, ptrtoMBRByteArray, 4);
+                                    VolumeNum = (MBR_STRUTURE_VOLUME_NO)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUTURE_VOLUME_NO));
+                                    Marshal.Copy(MBRByteArray, 446, ptrtoMBRByteArray, 16 * 4);
+                                    partiontable = (MBR_STRUCTURE_PARTITION_TBL)Marshal.PtrToStructure(ptrtoMBRByteArray, typeof(MBR_STRUCTURE_PARTITION_TBL));
+                                    foreach (PARTITIONENTRY pEntry in partiontable.partition)
                                     {
-                                        volname = "USB Drive";
-                                        foreach (string drivename in driveletter.Keys)
+                                        // Disk signature as hyphenated hex, e.g. bytes 78 56 34 12
+                                        // give "78-56-34-12". MountedDevices values for MBR volumes
+                                        // begin with it.
+                                        string compdrive = compdrive = BitConverter.ToString(VolumeNum.dwd_VolumeNo);
+                                        partitionOffset = Convert.ToUInt64(pEntry.dwd_PartitionOffest) * 512;
+                                        partitionSize = Convert.ToUInt64(pEntry.dwd_PartitionSize) * 512;
+                                        if (pEntry.by_PartitionType != 0)
                                         {
                                             volname = "USB Drive";
-                                            if (drivename.StartsWith(@"\Dos"))
+                                            foreach (string drivename in driveletter.Keys)
                                             {
-                                                byte[] b = (byte[])driveletter[drivename];
-                                                string a = BitConverter.ToString(b);
-                                                if (a.StartsWith(compdrive))
+                                                volname = "USB Drive";
+                                                if (drivename.StartsWith(@"\Dos"))
                                                 {
-                                                    // Builds the hex text of the start sector times 2
-                                                    // and compares it against the MountedDevices value
-                                                    // after the signature and a 00 byte. For example,
-                                                    // start sector 2048 gives 4096, which is
-                                                    // "00-10-00-00".
-                                                    byte[] bOffest = BitConverter.GetBytes(pEntry.dwd_PartitionOffest * 2);
-                                                    string s = BitConverter.ToString(bOffest);
-                                                    if (a.StartsWith(compdrive + "-00-" + s))
+                                                    byte[] b = (byte[])driveletter[drivename];
+                                                    string a = BitConverter.ToString(b);
+                                                    if (a.StartsWith(compdrive))
                                                     {
-                                                        volname = drivename.Substring(drivename.LastIndexOf('\\') + 1);
-                                                        volname = volname.Remove(volname.LastIndexOf(':'));
-                                                        // Removes the matched entry so it cannot name
-                                                        // another partition. The loop breaks at once, so the
-                                                        // enumerator is not advanced after the change.
-                                                        driveletter.Remove(drivename);
-                                                        break;
+                                                        // Builds the hex text of the start sector times 2
+                                                        // and compares it against the MountedDevices value
+                                                        // after the signature and a 00 byte. For example,
+                                                        // start sector 2048 gives 4096, which is
+                                                        // "00-10-00-00".
+                                                        byte[] bOffest = BitConverter.GetBytes(pEntry.dwd_PartitionOffest * 2);
+                                                        string s = BitConverter.ToString(bOffest);
+                                                        if (a.StartsWith(compdrive + "-00-" + s))
+                                                        {
+                                                            volname = drivename.Substring(drivename.LastIndexOf('\\') + 1);
+                                                            volname = volname.Remove(volname.LastIndexOf(':'));
+                                                            // Removes the matched entry so it cannot name
+                                                            // another partition. The loop breaks at once, so the
+                                                            // enumerator is not advanced after the change.
+                                                            driveletter.Remove(drivename);
+                                                            break;
+                                                        }
                                                     }
                                                 }
                                             }
-                                        }
-                                        if (pEntry.by_PartitionType == 7)
-                                        {
-                                            // An unmatched partition on a USB disk is named
-                                            // from the USB logical drive found for this model;
-                                            // on an internal disk it is not listed.
-                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
+                                            if (pEntry.by_PartitionType == 7)
                                             {
-                                                volname = hs[Device].ToString();
-                                                volname = volname.Remove(volname.LastIndexOf(':'));
-                                                // NTFS rows report the offset one sector before the
-                                                // partition start, while FAT32 rows report the start
-                                                // itself.
-                                                partitionTable.Rows.Add("Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
-                                                i++;
-                                                continue;
-                                            }
-                                            if (string.Compare(volname, "USB Drive") != 0)
-                                            {
-                                                i++;
-                                                partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
-                                                continue;
-                                            }
+                                                // An unmatched partition on a USB disk is named
+                                                // from the USB logical drive found for this model;
+                                                // on an internal disk it is not listed.
+                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
+                                                {
+                                                    volname = hs[Device].ToString();
+                                                    volname = volname.Remove(volname.LastIndexOf(':'));
+                                                    // NTFS rows report the offset one sector before the
+                                                    // partition start, while FAT32 rows report the start
+                                                    // itself.
+                                                    partitionTable.Rows.Add("Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
+                                                    i++;
+                                                    continue;
+                                                }
+                                                if (string.Compare(volname, "USB Drive") != 0)
+                                                {
+                                                    i++;
+                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
+                                                    continue;
+                                                }
 
-                                        }
-                                        else if (pEntry.by_PartitionType == 0xE)
-                                        {
-                                        }
-                                        else if (pEntry.by_PartitionType == 0xB || pEntry.by_PartitionType == 0xC)
-                                        {
-                                            if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
-                                            {
-                                                volname = hs[Device].ToString();
-                                                volname = volname.Remove(volname.LastIndexOf(':'));
-                                                i++;
-                                                partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
-                                                continue;
                                             }
-                                            else if (string.Compare(volname, "USB Drive") != 0)
+                                            else if (pEntry.by_PartitionType == 0xE)
                                             {
-                                                i++;
-                                                partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
                                             }
-                                        }
-                                        else if (pEntry.by_PartitionType == 0x83)    //Linux file system. Will not be used when present
-                                        {
-                                        }
-                                        else if (pEntry.by_PartitionType == 0x82)
-                                        {
-                                        }
-                                        else if (pEntry.by_PartitionType == 0xF)
-                                        {
-                                            // An extended partition (type 0x0F) is passed to
-                                            // addebr with its start in bytes. addebr returns the
-                                            // updated partition counter.
-                                            UInt64 EBR_offset = pEntry.dwd_PartitionOffest;
-                                            EBR_offset = EBR_offset * 512;
-                                            i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, compdrive, EBR_offset, count, Device);
+                                            else if (pEntry.by_PartitionType == 0xB || pEntry.by_PartitionType == 0xC)
+                                            {
+                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
+                                                {
+                                                    volname = hs[Device].ToString();
+                                                    volname = volname.Remove(volname.LastIndexOf(':'));
+                                                    i++;
+                                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
+                                                    continue;
+                                                }
+                                                else if (string.Compare(volname, "USB Drive") != 0)
+                                                {
+                                                    i++;
+                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
+                                                }
+                                            }
+                                            else if (pEntry.by_PartitionType == 0x83)    //Linux file system. Will not be used when present
+                                            {
+                                            }
+                                            else if (pEntry.by_PartitionType == 0x82)
+                                            {
+                                            }
+                                            else if (pEntry.by_PartitionType == 0xF)
+                                            {
+                                                // An extended partition (type 0x0F) is passed to
+                                                // addebr with its start in bytes. addebr returns the
+                                                // updated partition counter.
+                                                UInt64 EBR_offset = pEntry.dwd_PartitionOffest;
+                                                EBR_offset = EBR_offset * 512;
+                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, compdrive, EBR_offset, count, Device);
+                                            }
                                         }
                                     }
                                 }
                             }
                         }
                     }
+                    // HDDpath holds 50 slots, so disks at index 50 or above are not mapped.
+                    if (count < 50 && HDDpath[count] != null)
+                        this.MapDriveNametoNoPartiton.Add(HDDpath[count].ToLower(), (i - 1).ToString());
                 }
-                // HDDpath holds 50 slots, so disks at index 50 or above are not mapped.
-                if (count < 50 && HDDpath[count] != null)
-                    this.MapDriveNametoNoPartiton.Add(HDDpath[count].ToLower(), (i - 1).ToString());
-                // Runs even when CreateFile failed, so the invalid handle is also closed.
-                DllImportClass.CloseHandle(MBRHandle);
+                finally
+                {
+                    // Runs even when CreateFile failed or the sector could not be parsed, so the
+                    // handle is always closed.
+                    DllImportClass.CloseHandle(MBRHandle);
+                }
             }
             return partitionTable;
         }
