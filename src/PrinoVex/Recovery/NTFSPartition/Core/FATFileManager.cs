@@ -499,8 +499,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                         }
                                         else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                         {
-                                            string n1 = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
-                                            strFolderName = n1;
+                                            strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                         }
                                         else
                                         {
@@ -558,8 +557,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     else if (objstructFATShortEntry.FileAttributes == 0x0F)
                                     {
                                         m_ReadFolder = true;
-                                        string tempStr = GetFileName(ptrtobuff);
-                                        strouNameFolder = tempStr + strouNameFolder;
+                                        strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
                                     }
                                     else if ((objstructFATShortEntry.FileAttributes & 0x01) == 0x01
                                         || (objstructFATShortEntry.FileAttributes & 0x02) == 0x02
@@ -869,8 +867,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     }
                                     else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                     {
-                                        string n1 = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
-                                        strFolderName = n1;
+                                        strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     }
                                     else
                                     {
@@ -941,8 +938,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 else if (objstructFATShortEntry.FileAttributes == 0x0F)
                                 {
                                     m_ReadFolder = true;
-                                    string tempStr = GetFileName(ptrtobuff);
-                                    strouNameFolder = tempStr + strouNameFolder;
+                                    strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
                                 }
                                 #endregion
 
@@ -1213,8 +1209,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 }
                                 else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                 {
-                                    string n1 = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
-                                    strFolderName = n1;
+                                    strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                 }
                                 else
                                 {
@@ -1273,8 +1268,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             else if (objstructFATShortEntry.FileAttributes == 0x0F)
                             {
                                 m_ReadFolder = true;
-                                string tempStr = GetFileName(ptrtobuff);
-                                strouNameFolder = tempStr + strouNameFolder;
+                                strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
                             }
                             #endregion
                             #region NO LONG NAME ENTRY
@@ -1519,8 +1513,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 }
                                 else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                 {
-                                    string n1 = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
-                                    strFolderName = n1;
+                                    strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", ""))) + "." + System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                 }
                                 else
                                 {
@@ -1570,8 +1563,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             else if (objstructFATShortEntry.FileAttributes == 0x0F)
                             {
                                 m_ReadFolder = true;
-                                string tempStr = GetFileName(ptrtobuff);
-                                strouNameFolder = tempStr + strouNameFolder;
+                                strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
                             }
                             #endregion
                             #region NO LONG NAME ENTRY
@@ -1681,16 +1673,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         public string GetClusterNo(string p_clusterno)
         {
 
-            string s1 = p_clusterno.ToString();
+            int posOfComma = p_clusterno.IndexOf(":");
 
-
-            int posOfComma = s1.IndexOf(":");
-
-            
-            string s2 = s1.Substring(0, posOfComma);
-
-
-            return s2.ToString();
+            return p_clusterno.Substring(0, posOfComma);
         }
 
         /// <summary>
@@ -1701,16 +1686,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         public string GetFileEntryClusterNo(string p_clusterno)
         {
 
-            string s1 = p_clusterno.ToString();
+            int posOfComma = p_clusterno.IndexOf(":");
 
-
-            int posOfComma = s1.IndexOf(":");
-
-           
-            string s3 = s1.Substring(posOfComma + 1, s1.Length - posOfComma - 1);
-
-
-            return s3.ToString();
+            return p_clusterno.Substring(posOfComma + 1, p_clusterno.Length - posOfComma - 1);
         }
         /// <summary>
         /// to get the offset for the root directory
