@@ -377,9 +377,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 bool READNEXTSECTOR = true;
                 bool m_ReadCount = true;
                 //to read folder
-                bool m_ReadFolder = false;
+                bool longNamePending = false;
                 //String which composes of multiple different entry for one file
-                string strouNameFolder = null;
+                string longName = null;
                 //to store the start cluster number
                 uint clusterNo = 0;
                 ///byte to read cluster contents
@@ -483,18 +483,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     {
                                         DirectoryTable objdirectoryChild = new DirectoryTable();
                                         string strFolderName = null;
-                                        if (m_ReadFolder)
+                                        if (longNamePending)
                                         {
-                                            if (!string.IsNullOrEmpty(strouNameFolder))
-                                                strFolderName = strouNameFolder;
+                                            if (!string.IsNullOrEmpty(longName))
+                                                strFolderName = longName;
                                             else
                                             {
                                                 strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                                 strFolderName += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                             }
 
-                                            strouNameFolder = null;
-                                            m_ReadFolder = false;
+                                            longName = null;
+                                            longNamePending = false;
                                             
                                         }
                                         else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
@@ -556,8 +556,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     }
                                     else if (objstructFATShortEntry.FileAttributes == 0x0F)
                                     {
-                                        m_ReadFolder = true;
-                                        strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
+                                        longNamePending = true;
+                                        longName = GetFileName(ptrtobuff) + longName;
                                     }
                                     else if ((objstructFATShortEntry.FileAttributes & 0x01) == 0x01
                                         || (objstructFATShortEntry.FileAttributes & 0x02) == 0x02
@@ -569,18 +569,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
 
                                             FileMetaData fileMetaData = new FileMetaData();
 
-                                            if (m_ReadFolder)
+                                            if (longNamePending)
                                             {
-                                                if (!string.IsNullOrEmpty(strouNameFolder))
-                                                    fileMetaData.m_Name = strouNameFolder;
+                                                if (!string.IsNullOrEmpty(longName))
+                                                    fileMetaData.m_Name = longName;
                                                 else
                                                 {
                                                     fileMetaData.m_Name = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                                     fileMetaData.m_Name += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                                 }
 
-                                                strouNameFolder = null;
-                                                m_ReadFolder = false;
+                                                longName = null;
+                                                longNamePending = false;
                                             }
                                             else
                                             {
@@ -751,9 +751,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             byte[] m_ReadBuff = null;
             bool m_isParentDeleted = false;
             bool READNEXTSECTOR = true;
-            bool m_ReadFolder = false;
+            bool longNamePending = false;
             //String which composes of multiple different entries for one file
-            string strouNameFolder = null;
+            string longName = null;
             NodeData objCurrnode = new NodeData();
 
             DirectoryTable objSubDirectory = null;
@@ -852,18 +852,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 {
                                     objdirectoryChild = new DirectoryTable();
                                     string strFolderName = null;
-                                    if (m_ReadFolder)
+                                    if (longNamePending)
                                     {
-                                        if (!string.IsNullOrEmpty(strouNameFolder))
-                                            strFolderName = strouNameFolder;
+                                        if (!string.IsNullOrEmpty(longName))
+                                            strFolderName = longName;
                                         else
                                         {
                                             strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                             strFolderName += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                         }
 
-                                        strouNameFolder = null;
-                                        m_ReadFolder = false;
+                                        longName = null;
+                                        longNamePending = false;
                                     }
                                     else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                     {
@@ -937,8 +937,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 //to check if it is file with longfilename
                                 else if (objstructFATShortEntry.FileAttributes == 0x0F)
                                 {
-                                    m_ReadFolder = true;
-                                    strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
+                                    longNamePending = true;
+                                    longName = GetFileName(ptrtobuff) + longName;
                                 }
                                 #endregion
 
@@ -955,18 +955,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     {
                                         FileMetaData fileMetaData = new FileMetaData();
 
-                                        if (m_ReadFolder)
+                                        if (longNamePending)
                                         {
-                                            if (!string.IsNullOrEmpty(strouNameFolder))
-                                                fileMetaData.m_Name = strouNameFolder;
+                                            if (!string.IsNullOrEmpty(longName))
+                                                fileMetaData.m_Name = longName;
                                             else
                                             {
                                                 fileMetaData.m_Name = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                                 fileMetaData.m_Name += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                             }
 
-                                            strouNameFolder = null;
-                                            m_ReadFolder = false;
+                                            longName = null;
+                                            longNamePending = false;
                                         }
                                         else
                                         {
@@ -1089,7 +1089,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         private unsafe bool getDirectoryEntries(ulong p_ulDIROffset, TreeNode p_rootNode, string p_rootNodeSeqNo, string p_offsetForRootDirectoryEntry)
         {
             bool flag = true;
-            bool m_ReadFolder = false;
+            bool longNamePending = false;
 
 
             uint readPtr = 0;//to point to the read ptr
@@ -1103,7 +1103,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 // Read to see if the entry mentioned is a Directory if yes then goto that directory      
 
                 //String which composes of multiple different entry for one file
-                string strouNameFolder = null;
+                string longName = null;
                 NodeData objCurrnode = null;
                 TreeNode tnNode = null;
                 DirectoryTable objSubDirectory = null;
@@ -1194,18 +1194,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             {
                                 objSubDirectory = new DirectoryTable();
                                 string strFolderName = null;
-                                if (m_ReadFolder)
+                                if (longNamePending)
                                 {
-                                    if (!string.IsNullOrEmpty(strouNameFolder))
-                                        strFolderName = strouNameFolder;
+                                    if (!string.IsNullOrEmpty(longName))
+                                        strFolderName = longName;
                                     else
                                     {
                                         strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                         strFolderName += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     }
 
-                                    strouNameFolder = null;
-                                    m_ReadFolder = false;
+                                    longName = null;
+                                    longNamePending = false;
                                 }
                                 else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                 {
@@ -1267,8 +1267,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             #region LONG NAME ENTRY
                             else if (objstructFATShortEntry.FileAttributes == 0x0F)
                             {
-                                m_ReadFolder = true;
-                                strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
+                                longNamePending = true;
+                                longName = GetFileName(ptrtobuff) + longName;
                             }
                             #endregion
                             #region NO LONG NAME ENTRY
@@ -1283,18 +1283,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     && (objstructFATShortEntry.FileAttributes != 0x0F))
                                 {
                                     //to get the file attributes 
-                                    if (m_ReadFolder)
+                                    if (longNamePending)
                                     {
-                                        if (!string.IsNullOrEmpty(strouNameFolder))
-                                            fileMetaData.m_Name = strouNameFolder;
+                                        if (!string.IsNullOrEmpty(longName))
+                                            fileMetaData.m_Name = longName;
                                         else
                                         {
                                             fileMetaData.m_Name = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                             fileMetaData.m_Name += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                         }
 
-                                        strouNameFolder = null;
-                                        m_ReadFolder = false;
+                                        longName = null;
+                                        longNamePending = false;
                                     }
                                     else
                                     {
@@ -1404,8 +1404,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         {
             byte[] m_ReadBuff = null;
             bool READNEXTSECTOR = true;
-            bool m_ReadFolder = false;
-            string strouNameFolder = null;
+            bool longNamePending = false;
+            string longName = null;
             NodeData objCurrnode = new NodeData();
 
             DirectoryTable objSubDirectory = null;
@@ -1498,18 +1498,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             {
                                 objdirectoryChild = new DirectoryTable();
                                 string strFolderName = null;
-                                if (m_ReadFolder)
+                                if (longNamePending)
                                 {
-                                    if (!string.IsNullOrEmpty(strouNameFolder))
-                                        strFolderName = strouNameFolder;
+                                    if (!string.IsNullOrEmpty(longName))
+                                        strFolderName = longName;
                                     else
                                     {
                                         strFolderName = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                         strFolderName += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     }
 
-                                    strouNameFolder = null;
-                                    m_ReadFolder = false;
+                                    longName = null;
+                                    longNamePending = false;
                                 }
                                 else if (objstructFATShortEntry.FileExtension[0] != 0x20 || objstructFATShortEntry.FileExtension[1] != 0x20 || objstructFATShortEntry.FileExtension[2] != 0x20)
                                 {
@@ -1562,8 +1562,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             //to check if it is file with longfilename
                             else if (objstructFATShortEntry.FileAttributes == 0x0F)
                             {
-                                m_ReadFolder = true;
-                                strouNameFolder = GetFileName(ptrtobuff) + strouNameFolder;
+                                longNamePending = true;
+                                longName = GetFileName(ptrtobuff) + longName;
                             }
                             #endregion
                             #region NO LONG NAME ENTRY
@@ -1578,18 +1578,18 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     && (objstructFATShortEntry.FileAttributes != 0x0F))
                                 {
                                     //to get the file attributes 
-                                    if (m_ReadFolder)
+                                    if (longNamePending)
                                     {
-                                        if (!string.IsNullOrEmpty(strouNameFolder))
-                                            fileMetaData.m_Name = strouNameFolder;
+                                        if (!string.IsNullOrEmpty(longName))
+                                            fileMetaData.m_Name = longName;
                                         else
                                         {
                                             fileMetaData.m_Name = System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                             fileMetaData.m_Name += System.Text.Encoding.ASCII.GetString(DllImportClass.StringToByteArray(BitConverter.ToString(objstructFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                         }
 
-                                        strouNameFolder = null;
-                                        m_ReadFolder = false;
+                                        longName = null;
+                                        longNamePending = false;
                                     }
                                     else
                                     {
