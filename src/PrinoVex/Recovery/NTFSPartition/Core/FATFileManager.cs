@@ -289,8 +289,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                   
                      ptrtoBuff = new IntPtr(p);
 
-                    ulong li1 = Convert.ToUInt64(3072);
-                    moveptr(drive, Convert.ToUInt64(li1));
+                    ulong li1 = 3072;
+                    moveptr(drive, li1);
                     ReadFile(drive, p, 512, &dwBytesRead, 0);
                     ptrtoBuff = new IntPtr(p);
 
@@ -305,8 +305,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                         || (m_fat_boot_sector.JumpInstruction[0] == 235 && m_fat_boot_sector.JumpInstruction[1] == 0 && m_fat_boot_sector.JumpInstruction[2] == 144))
                     {
                         uint BytePerSector = System.Convert.ToUInt32(m_fat_boot_sector.ReservedSectorCount);
-                        uint SectorPerFat = System.Convert.ToUInt32(m_fat_boot_sector.SectorPerFAT.ToString());
-                        uint NoOfFats = System.Convert.ToUInt32(m_fat_boot_sector.NumberOfFATS.ToString());
+                        uint SectorPerFat = m_fat_boot_sector.SectorPerFAT;
+                        uint NoOfFats = m_fat_boot_sector.NumberOfFATS;
                         int BytePerSec = BitConverter.ToInt16(m_fat_boot_sector.BytePerSector, 0);
                         //Compute Starting Offset
                         offset = System.Convert.ToUInt64((BytePerSector + (SectorPerFat * NoOfFats)) * (BytePerSec));
@@ -414,7 +414,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 ReadFileData(out m_FATbuffer, offsetOfRootDir, Convert.ToUInt64(m_fat_boot_sector.SectorPerFAT * BytePerSec));
 
                 //read FAT table for the root directory
-                readFATTable(Convert.ToUInt32(2), out clusterChain);
+                readFATTable(2, out clusterChain);
                 if (clusterChain == null || clusterChain.Count == 0)
                     return;
                 if (m_ReadCount)
@@ -1865,7 +1865,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     {
 
                         ulong mftoffset = ((ReadOffset - BufferSize) + ReadBufferSize);
-                        readmftinFAT(mftoffset, Convert.ToUInt64(m_objThreadParam.sizeofPartition), 8, m_objThreadParam, parentNode, p_orpNode);
+                        readmftinFAT(mftoffset, m_objThreadParam.sizeofPartition, 8, m_objThreadParam, parentNode, p_orpNode);
                     }
 
                     bytesread += 0x200;
@@ -2558,8 +2558,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             {
 
                 ulong ReservedSectorCount = Convert.ToUInt32(m_fat_boot_sector.ReservedSectorCount);
-                ulong SectorPerFat = Convert.ToUInt32(m_fat_boot_sector.SectorPerFAT.ToString());
-                ulong NoOfFats = Convert.ToUInt16(m_fat_boot_sector.NumberOfFATS.ToString());
+                ulong SectorPerFat = m_fat_boot_sector.SectorPerFAT;
+                ulong NoOfFats = m_fat_boot_sector.NumberOfFATS;
 
                 offset = Convert.ToUInt64(m_objPartitionData.m_PartitionInfo.partitionOffset) + ((ReservedSectorCount + (SectorPerFat * NoOfFats) + ((p_ClusterNo - 0x0002) * SectorPerCluster)) * BytePerSec);
 
