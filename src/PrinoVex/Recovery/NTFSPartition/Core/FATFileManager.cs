@@ -289,8 +289,8 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                   
                      ptrtoBuff = new IntPtr(p);
 
-                    ulong li1 = 3072;
-                    moveptr(drive, li1);
+                    ulong backupBootSectorOffset = 3072;
+                    moveptr(drive, backupBootSectorOffset);
                     ReadFile(drive, p, 512, &dwBytesRead, 0);
                     ptrtoBuff = new IntPtr(p);
 
@@ -304,12 +304,12 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                     if ((m_fat_boot_sector.JumpInstruction[0] == 235 && m_fat_boot_sector.JumpInstruction[1] == 88 && m_fat_boot_sector.JumpInstruction[2] == 144)
                         || (m_fat_boot_sector.JumpInstruction[0] == 235 && m_fat_boot_sector.JumpInstruction[1] == 0 && m_fat_boot_sector.JumpInstruction[2] == 144))
                     {
-                        uint BytePerSector = System.Convert.ToUInt32(m_fat_boot_sector.ReservedSectorCount);
+                        uint ReservedSectorCount = System.Convert.ToUInt32(m_fat_boot_sector.ReservedSectorCount);
                         uint SectorPerFat = m_fat_boot_sector.SectorPerFAT;
                         uint NoOfFats = m_fat_boot_sector.NumberOfFATS;
                         int BytePerSec = BitConverter.ToInt16(m_fat_boot_sector.BytePerSector, 0);
                         //Compute Starting Offset
-                        offset = System.Convert.ToUInt64((BytePerSector + (SectorPerFat * NoOfFats)) * (BytePerSec));
+                        offset = System.Convert.ToUInt64((ReservedSectorCount + (SectorPerFat * NoOfFats)) * (BytePerSec));
 
                         //start a thread to read the contents of fat entry
                         if (m_objPartitionData.readasFormatted == false)
@@ -749,7 +749,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         private unsafe bool traverseSubDirectories()
         {
             byte[] m_ReadBuff = null;
-            bool m_isParentDeleted = false;
+            bool isParentDeleted = false;
             bool READNEXTSECTOR = true;
             bool longNamePending = false;
             //String which composes of multiple different entries for one file
@@ -762,7 +762,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 return false;
 
             objSubDirectory = (DirectoryTable)m_objSubDirectories.Dequeue();
-            m_isParentDeleted = objSubDirectory.m_isDeleted;
+            isParentDeleted = objSubDirectory.m_isDeleted;
             if (objSubDirectory == null)
                 return false;
             // to access the entries in the sub-dir
@@ -881,7 +881,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                     Dirnode = new TreeNode(strFolderName);
 
                                     //for treeview
-                                    if (!m_isParentDeleted)
+                                    if (!isParentDeleted)
                                     {
                                         if (objstructFATShortEntry.FileName[0] != 0xE5)
                                         {
@@ -984,9 +984,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                             fileMetaData.m_Type = fileMetaData.m_Name.Substring((index + 1), (fileMetaData.m_Name.Length - index - 1));
                                         m_objMediater.fileorfld = true;
                                         m_objMediater.filefldname = fileMetaData.m_Name;
-                                        if (m_isParentDeleted)
+                                        if (isParentDeleted)
                                         {
-                                            m_objMediater.deletedchk = fileMetaData.m_Deleted = m_isParentDeleted;
+                                            m_objMediater.deletedchk = fileMetaData.m_Deleted = isParentDeleted;
                                         }
                                         else
                                         {
@@ -1088,7 +1088,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         /// <returns></returns>
         private unsafe bool getDirectoryEntries(ulong p_ulDIROffset, TreeNode p_rootNode, string p_rootNodeSeqNo, string p_offsetForRootDirectoryEntry)
         {
-            bool flag = true;
+            bool moreEntries = true;
             bool longNamePending = false;
 
 
@@ -1108,7 +1108,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 TreeNode tnNode = null;
                 DirectoryTable objSubDirectory = null;
 
-                for (; readPtr < BufferSize && (flag && !m_threadFlag); readPtr += 0x20)
+                for (; readPtr < BufferSize && (moreEntries && !m_threadFlag); readPtr += 0x20)
                 {
 
                     fixed (byte* p = ReadBuff)
@@ -1136,7 +1136,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             readPtr += 0x20;
                             if (objstructFATShortEntry.FileName[0] != 0x2E || objstructFATShortEntry.FileName[1] != 0x2E)
                             {
-                                flag = false;
+                                moreEntries = false;
                             }
                             else
                             {
@@ -1154,9 +1154,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
 
                         if ((readPtr > m_objThreadParam.sizeofPartition) || ((objstructFATShortEntry.FileName[0] == 0 && objstructFATShortEntry.FileAttributes == 0)))
                         {
-                            flag = false;
+                            moreEntries = false;
                         }
-                        else if (flag)
+                        else if (moreEntries)
                         {
 
 
@@ -1364,13 +1364,13 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                                 else
                                 {
                                     //mark end of entry
-                                    flag = false;
+                                    moreEntries = false;
                                 }
                             }
                             else
                             {
                                 //mark end of entry
-                                flag = false;
+                                moreEntries = false;
                             }
                             #endregion
                             try
@@ -1673,9 +1673,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         public string GetClusterNo(string p_clusterno)
         {
 
-            int posOfComma = p_clusterno.IndexOf(":");
+            int posOfColon = p_clusterno.IndexOf(":");
 
-            return p_clusterno.Substring(0, posOfComma);
+            return p_clusterno.Substring(0, posOfColon);
         }
 
         /// <summary>
@@ -1686,9 +1686,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         public string GetFileEntryClusterNo(string p_clusterno)
         {
 
-            int posOfComma = p_clusterno.IndexOf(":");
+            int posOfColon = p_clusterno.IndexOf(":");
 
-            return p_clusterno.Substring(posOfComma + 1, p_clusterno.Length - posOfComma - 1);
+            return p_clusterno.Substring(posOfColon + 1, p_clusterno.Length - posOfColon - 1);
         }
         /// <summary>
         /// to get the offset for the root directory
@@ -1733,7 +1733,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
             NodeData objCurrnode = null;
 
 
-            TreeNode p_orpNode = null;
+            TreeNode orphanNode = null;
             TreeNode tnNode = null;
             m_allDIRMarkers = new ArrayList();
             m_TotalBytesRead = ReadBufferSize;
@@ -1760,11 +1760,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
 
             objCurrnode = new NodeData();
             objCurrnode.setNodeData((parentNode = (short)m_SequenceNo++).ToString(), m_objdtFiles.TableName, true);
-            p_orpNode = new TreeNode("orphan" + parentNode);
-            p_orpNode.ImageIndex = 7;
-            p_orpNode.SelectedImageIndex = 7;
-            p_orpNode.Tag = objCurrnode;
-            m_objMediater.SetTreeView(p_orpNode, rootNode, m_objThreadParam.objPdata);
+            orphanNode = new TreeNode("orphan" + parentNode);
+            orphanNode.ImageIndex = 7;
+            orphanNode.SelectedImageIndex = 7;
+            orphanNode.Tag = objCurrnode;
+            m_objMediater.SetTreeView(orphanNode, rootNode, m_objThreadParam.objPdata);
             if (folderFound != null)
                 if (!m_threadFlag)
                     folderFound();
@@ -1819,9 +1819,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                             if (!m_allDIRMarkers.Contains(Offsetofdotentry) && !m_threadFlag)
                             {
                                 m_allDIRMarkers.Add(Offsetofdotentry);
-                                TreeNode TNorp = CreateNewOrphanFolder(rootNode);
+                                TreeNode dirOrphanNode = CreateNewOrphanFolder(rootNode);
 
-                                getDirectoryEntries(Offsetofdotentry, TNorp, (m_SequenceNo - 1).ToString(), offsetforrootdirectoryentry.ToString());
+                                getDirectoryEntries(Offsetofdotentry, dirOrphanNode, (m_SequenceNo - 1).ToString(), offsetforrootdirectoryentry.ToString());
                             }
                         }
                     }
@@ -1856,16 +1856,16 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                         if (!m_allDIRMarkers.Contains(Offsetofdotentry) && !m_threadFlag)
                         {
                             m_allDIRMarkers.Add(Offsetofdotentry);
-                            TreeNode TNorp = CreateNewOrphanFolder(rootNode);
+                            TreeNode dirOrphanNode = CreateNewOrphanFolder(rootNode);
 
-                            getDirectoryEntries(Offsetofdotentry, TNorp, (m_SequenceNo - 1).ToString(), offsetforrootdirectoryentry.ToString());
+                            getDirectoryEntries(Offsetofdotentry, dirOrphanNode, (m_SequenceNo - 1).ToString(), offsetforrootdirectoryentry.ToString());
                         }
                     }
                     if (ReadBuff[ReadBufferSize] == (byte)'F' && ReadBuff[ReadBufferSize + 1] == (byte)'I' && ReadBuff[ReadBufferSize + 2] == (byte)'L' && ReadBuff[ReadBufferSize + 3] == (byte)'E')
                     {
 
                         ulong mftoffset = ((ReadOffset - BufferSize) + ReadBufferSize);
-                        readmftinFAT(mftoffset, m_objThreadParam.sizeofPartition, 8, m_objThreadParam, parentNode, p_orpNode);
+                        readmftinFAT(mftoffset, m_objThreadParam.sizeofPartition, 8, m_objThreadParam, parentNode, orphanNode);
                     }
 
                     bytesread += 0x200;
@@ -1873,7 +1873,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
 
                 } while ((bytesread + bufferoffset) < m_objThreadParam.sizeofPartition && !m_threadFlag);
 
-                m_objMediater.SetTreeView(p_orpNode, rootNode, m_objThreadParam.objPdata);
+                m_objMediater.SetTreeView(orphanNode, rootNode, m_objThreadParam.objPdata);
             }
             catch (Exception ex)
             {
