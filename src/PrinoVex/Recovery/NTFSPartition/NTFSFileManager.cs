@@ -575,39 +575,39 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             }
                                         }
                                         n64FlatSectLenVal = n64FlatSectLenVal * 512 * clustersize;
-                                        bool readchk;
+                                        bool pointsAtRecord;
                                         //--------------------- do the honors ------------------
 
-                                        long Len1 = 0;
-                                        long Len2 = 0;
-                                        bool nflag = true;
+                                        long topByteLimit = 0;
+                                        long topByteMask = 0;
+                                        bool firstByte = true;
                                         for (int i = 0; i < (int)byOffsetNibBits; i++)
                                         {
-                                            if (nflag)
+                                            if (firstByte)
                                             {
-                                                Len2 |= 0xff;
-                                                Len1 = 0xf0;
-                                                nflag = false;
+                                                topByteMask |= 0xff;
+                                                topByteLimit = 0xf0;
+                                                firstByte = false;
                                             }
-                                            Len2 <<= 8;
-                                            Len1 <<= 8;
+                                            topByteMask <<= 8;
+                                            topByteLimit <<= 8;
                                         }
-                                        Len2 >>= 8;
-                                        Len1 >>= 8;
+                                        topByteMask >>= 8;
+                                        topByteLimit >>= 8;
 
-                                        readchk = readCheck(System.Convert.ToUInt64(n64DataRunBaseOff) + System.Convert.ToUInt64(p_objParam.ofset), System.Convert.ToUInt64(n64DataRunOffset), p_objParam.drive1);
-                                        if ((System.Convert.ToUInt64(n64DataRunOffset * 512 * clustersize) > p_objParam.sizeofPartition) || (n64DataRunOffset & Len2) > Len1 || readchk == false)
+                                        pointsAtRecord = readCheck(System.Convert.ToUInt64(n64DataRunBaseOff) + System.Convert.ToUInt64(p_objParam.ofset), System.Convert.ToUInt64(n64DataRunOffset), p_objParam.drive1);
+                                        if ((System.Convert.ToUInt64(n64DataRunOffset * 512 * clustersize) > p_objParam.sizeofPartition) || (n64DataRunOffset & topByteMask) > topByteLimit || pointsAtRecord == false)
                                         {
-                                            long Len3 = 0;
+                                            long offsetMask = 0;
                                             for (int i = 0; i < (int)byOffsetNibBits; i++)
                                             {
-                                                Len3 |= 0xff;
-                                                Len3 <<= 8;
+                                                offsetMask |= 0xff;
+                                                offsetMask <<= 8;
                                             }
 
                                             n64DataRunOffset = -n64DataRunOffset;
-                                            Len3 >>= 8;
-                                            n64DataRunOffset &= Len3;
+                                            offsetMask >>= 8;
+                                            n64DataRunOffset &= offsetMask;
                                             if (n64DataRunBaseOff == 0)
                                                 n64DataRunBaseOff = System.Convert.ToUInt64(n64DataRunOffset * 512 * clustersize);
                                             else
