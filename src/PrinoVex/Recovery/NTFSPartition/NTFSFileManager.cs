@@ -901,11 +901,11 @@ namespace PrinoVex.Recovery.NTFSPartition
 
 
                             // validate the data here
-                            bool n8MFTFlags = Convert.ToBoolean(objMFTFRSlocal.wFlags & 0x01);
+                            bool recordInUse = Convert.ToBoolean(objMFTFRSlocal.wFlags & 0x01);
 
 
                             // minimal validation check
-                            if (n8MFTFlags == true || p_objParam.objPdata.showDeletedItems)
+                            if (recordInUse == true || p_objParam.objPdata.showDeletedItems)
                             {
                                 ATTR_FILENAME objAttrName = new ATTR_FILENAME();
                                 // get offset of the first attribute from base record header 
@@ -921,7 +921,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     f_updatedFileEntry = false;
                                     // initial validation check, abondon this sector if false
                                     NTFS_ATTRIBUTE objAttrData = new NTFS_ATTRIBUTE();
-                                    if (!n8MFTFlags && !p_objParam.ShowDeletedItems)
+                                    if (!recordInUse && !p_objParam.ShowDeletedItems)
                                         break;
                                     // copy the data from the record to structure, make sure does not exceed the offset
                                     try
@@ -1068,7 +1068,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         if (p_objParam.objPdata.showDeletedItems)
                                                         {
                                                             //if deleted flag is true
-                                                            if (n8MFTFlags)
+                                                            if (recordInUse)
                                                             {
                                                                 //if the file is root set the icons to root and other respective folder.
                                                                 if (tempFileName.Equals("."))
@@ -1092,7 +1092,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             }
                                                         }
                                                         //if deleted flag is false and ShowDeleted field if False.
-                                                        if (n8MFTFlags && !p_objParam.objPdata.showDeletedItems)
+                                                        if (recordInUse && !p_objParam.objPdata.showDeletedItems)
                                                         {
                                                             if (tempFileName.Equals("."))
                                                             {
@@ -1120,13 +1120,13 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             m_objMdter.SetTreeView(nFileNode, curNode, p_objParam.objPdata);
                                                             m_objMdter.filefldname = tempFileName;
                                                             m_objMdter.fileorfld = false;
-                                                            if (n8MFTFlags)
+                                                            if (recordInUse)
                                                             {
-                                                                m_objMdter.deletedchk = !n8MFTFlags;
+                                                                m_objMdter.deletedchk = !recordInUse;
                                                             }
                                                             else
                                                             {
-                                                                m_objMdter.deletedchk = !n8MFTFlags;
+                                                                m_objMdter.deletedchk = !recordInUse;
                                                             }
                                                             if (fldFound != null)
                                                                 fldFound();
@@ -1195,11 +1195,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             n64AttrFRFileLen = Convert.ToUInt64(objAttrData.attr.resident.dwLength);
                                                         if (p_objParam.objPdata.showDeletedItems)
                                                         {
-                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                         }
                                                         if (!p_objParam.objPdata.showDeletedItems)
                                                         {
-                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                         }
                                                     }
                                                     else
@@ -1208,11 +1208,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             n64AttrFRFileLen = Convert.ToUInt64(objAttrData.attr.non_resident.n64AllocSize);
                                                         if (p_objParam.objPdata.showDeletedItems)
                                                         {
-                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                         }
                                                         if (!p_objParam.objPdata.showDeletedItems)
                                                         {
-                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                            curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), fileextension, createddate, objAttrName.dwMftParentDir.ToString(), modifieddate, n64NewOff + bytesreadtill, seqno, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                         }
                                                         if (mftread == false)
                                                         {
@@ -1305,24 +1305,24 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 }
                                                 if (p_objParam.objPdata.showDeletedItems)
                                                 {
-                                                    if (n8MFTFlags)
+                                                    if (recordInUse)
                                                     {
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     }
                                                     else
                                                     {
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     }
                                                 }
                                                 if (!p_objParam.objPdata.showDeletedItems)
                                                 {
-                                                    if (n8MFTFlags)
+                                                    if (recordInUse)
                                                     {
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     }
                                                     else
                                                     {
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.resident.dwLength), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     }
                                                 }
                                             }
@@ -1330,17 +1330,17 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             {
                                                 if (p_objParam.objPdata.showDeletedItems)
                                                 {
-                                                    if (n8MFTFlags)
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                    if (recordInUse)
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     else
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                 }
                                                 if (!p_objParam.objPdata.showDeletedItems)
                                                 {
-                                                    if (n8MFTFlags)
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                    if (recordInUse)
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                     else
-                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !n8MFTFlags, p_objParam.ofset, p_objParam.drive1, true);
+                                                        curForData = new RowObject(null, tempFileName, System.Convert.ToUInt64(objAttrData.attr.non_resident.n64RealSize), filextension, createddate1, objAttrName.dwMftParentDir.ToString(), modifieddate1, n64NewOff + bytesreadtill, seqno1, !recordInUse, p_objParam.ofset, p_objParam.drive1, true);
                                                 }
                                                 if (tempFileName == "$MFT" && mftread == false)
                                                 {
