@@ -850,13 +850,13 @@ namespace PrinoVex.Recovery.NTFSPartition
                 TreeObject curTreeObj = null;
                 ulong bytesreadtill = 0;
                 int mftbreak = 0;
-                int i1read;
+                int n32BytesRead;
                 fixed (byte* pByte = byteArray, pAttr = attrBuffer)
                 {
                     int nArrIndex = 0;
                     try
                     {
-                        ReadFile(Drive, pByte, 1048576, &i1read, 0);
+                        ReadFile(Drive, pByte, 1048576, &n32BytesRead, 0);
                     }
                     catch { }
                     n64TotalBytesRead = n64TotalBytesRead + 1048576;
@@ -868,7 +868,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         if (nArrIndex >= 1048576)
                         {
                             nArrIndex = 0;
-                            ReadFile(Drive, pByte, 1048576, &i1read, 0);
+                            ReadFile(Drive, pByte, 1048576, &n32BytesRead, 0);
                             n64TotalBytesRead = n64TotalBytesRead + 1048576;
                         }
 
@@ -947,8 +947,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     // $File_Name        
                                     else if (objAttrData.dwType == 0x30)
                                     {
-                                        uint dwAtrParentOffset = 0, dwAtrOffsetRead = 0;
-                                        dwAtrParentOffset = dwAtrOffsetRead = dwAttrOffset;
+                                        uint dwNameAttrOffset = 0, dwNextAttrOffset = 0;
+                                        dwNameAttrOffset = dwNextAttrOffset = dwAttrOffset;
                                         dwAttrOffset = dwAttrOffset + 24;
 
                                         objAttrName = new ATTR_FILENAME();
@@ -980,22 +980,22 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             }
                                             else if (parentflag == false)
                                             {
-                                                dwAtrOffsetRead += objAttrData.dwFullLength;
+                                                dwNextAttrOffset += objAttrData.dwFullLength;
 
                                                 try
                                                 {
-                                                    Marshal.Copy(byteArray, nArrIndex + Convert.ToInt16(dwAtrOffsetRead), destPointer, 64);
+                                                    Marshal.Copy(byteArray, nArrIndex + Convert.ToInt16(dwNextAttrOffset), destPointer, 64);
                                                 }
                                                 catch (Exception)
                                                 {
                                                     break;
                                                 }
 
-                                                NTFS_ATTRIBUTE tobjAttrData = new NTFS_ATTRIBUTE();
-                                                tobjAttrData = (NTFS_ATTRIBUTE)Marshal.PtrToStructure(destPointer, tobjAttrData.GetType());
-                                                if (tobjAttrData.dwType == 0x30)
+                                                NTFS_ATTRIBUTE nextAttrData = new NTFS_ATTRIBUTE();
+                                                nextAttrData = (NTFS_ATTRIBUTE)Marshal.PtrToStructure(destPointer, nextAttrData.GetType());
+                                                if (nextAttrData.dwType == 0x30)
                                                 {
-                                                    dwAttrOffset = dwAtrOffsetRead;
+                                                    dwAttrOffset = dwNextAttrOffset;
                                                     dwAttrOffset = dwAttrOffset + 24;
 
                                                     // get the name length
@@ -1019,7 +1019,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 }
                                                 else
                                                 {
-                                                    dwAttrOffset = dwAtrParentOffset;
+                                                    dwAttrOffset = dwNameAttrOffset;
                                                     dwAttrOffset = dwAttrOffset + 24;
 
                                                     // get the name length
