@@ -223,7 +223,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             byte[] byteArray = new byte[1024];
             unsafe
             {
-                bool f_readflg1 = true;
+                bool f_progressNotStarted = true;
                 m_objMdter.objcurrPData = p_objParam.objPdata;
                 // set the root node of the file to the results of the MFT.
                 //get root information
@@ -233,10 +233,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                 rootNode.Tag = ndata;
                 m_objMdter.objcurrPData = p_objParam.objPdata;
                 p_objParam.objPdata.SizeofPartition = p_objParam.sizeofPartition.ToString();
-                if (f_readflg1)
+                if (f_progressNotStarted)
                 {
                     startProgressBar();
-                    f_readflg1 = false;
+                    f_progressNotStarted = false;
                 }
                 if (m_objPartData.readasFormatted)
                 {
@@ -361,12 +361,12 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             MapSeqToPath.Add(ndatanode.Tag, level0);
                                             if (!threadFlag)
                                                 fldFound();
-                                            NodeData ndatanodee = (NodeData)objTree.objTree.Tag;
-                                            TreeNode curNodee = ((TreeNode)MapSeqToPath[objTree.parent]);
-                                            m_objMdter.SetTreeView(objTree.objTree, curNodee, p_objParam.objPdata);
+                                            NodeData folderNodeData = (NodeData)objTree.objTree.Tag;
+                                            TreeNode curNode = ((TreeNode)MapSeqToPath[objTree.parent]);
+                                            m_objMdter.SetTreeView(objTree.objTree, curNode, p_objParam.objPdata);
                                             if (!threadFlag)
                                                 fldFound();
-                                            MapSeqToPath.Add(ndatanodee.Tag, objTree.objTree);
+                                            MapSeqToPath.Add(folderNodeData.Tag, objTree.objTree);
                                         }
                                         else
                                         {
@@ -740,12 +740,12 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             MapSeqToPath.Add(ndatanode.Tag, level0);
                                                             if (!threadFlag)
                                                                 fldFound();
-                                                            NodeData ndatanodee = (NodeData)objTree.objTree.Tag;
-                                                            TreeNode curNodee = ((TreeNode)MapSeqToPath[objTree.parent]);
-                                                            m_objMdter.SetTreeView(objTree.objTree, curNodee, p_objParam.objPdata);
+                                                            NodeData folderNodeData = (NodeData)objTree.objTree.Tag;
+                                                            TreeNode curNode = ((TreeNode)MapSeqToPath[objTree.parent]);
+                                                            m_objMdter.SetTreeView(objTree.objTree, curNode, p_objParam.objPdata);
                                                             if (!threadFlag)
                                                                 fldFound();
-                                                            MapSeqToPath.Add(ndatanodee.Tag, objTree.objTree);
+                                                            MapSeqToPath.Add(folderNodeData.Tag, objTree.objTree);
                                                         }
                                                         else
                                                         {
