@@ -164,32 +164,32 @@ namespace PrinoVex.Recovery.NTFSPartition
                         m_partitionName = p_partitionname.Replace(@"\\.\", "");
                         // We create a new thread to access and process the MFT structure
                         ReadThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ReadMFTCompletly));
-                        ThreadData obj;
+                        ThreadData threadData;
                         if (m_objPartData.readasFormatted)
                         {
                             if (p_ofset.Equals("0"))
                                 n64MFTOffset = System.Convert.ToUInt64(p_ofset);
                             else
                                 n64MFTOffset = System.Convert.ToUInt64(p_ofset) + 512;
-                            obj = new ThreadData(p_partitionname, p_drive, n64MFTOffset, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
+                            threadData = new ThreadData(p_partitionname, p_drive, n64MFTOffset, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
                         }
                         else if (p_useWMI)
                         {
-                            obj = new ThreadData(p_partitionname, p_drive, n64MFTOffset, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
+                            threadData = new ThreadData(p_partitionname, p_drive, n64MFTOffset, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
                         }
                         else
                         {
 
                             if (p_ofset.Equals("0"))
                             {
-                                obj = new ThreadData(p_partitionname, p_drive, n64MFTOffset + (System.Convert.ToUInt64(p_ofset)), rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
+                                threadData = new ThreadData(p_partitionname, p_drive, n64MFTOffset + (System.Convert.ToUInt64(p_ofset)), rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
                             }
                             else
                             {
-                                obj = new ThreadData(p_partitionname, p_drive, n64MFTOffset + (System.Convert.ToUInt64(p_ofset)) + 512, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
+                                threadData = new ThreadData(p_partitionname, p_drive, n64MFTOffset + (System.Convert.ToUInt64(p_ofset)) + 512, rootNode, FileGridView, FileListTable, p_useWMI, m_objPartData, ShowDeletedItems, p_ofset, System.Convert.ToUInt64(p_sizeofpartition));
                             }
                         }
-                        ReadThread.Start(obj);
+                        ReadThread.Start(threadData);
                         CloseHandle(Drive);
                     }
                 }
@@ -1478,19 +1478,19 @@ namespace PrinoVex.Recovery.NTFSPartition
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         string removeInvalidChar(string p_FileName)
         {
-            bool fdchflag = true;
+            bool questionMarkPending = true;
             //Get all the invalid path characters
             char[] invalidchars = Path.InvalidPathChars;
-            char fdch = '?';
+            char questionMark = '?';
 
             //Replace all invalid path character with '_'
             foreach (char c in invalidchars)
             {
                 p_FileName = p_FileName.Replace(c, '_');
-                if (fdchflag)
+                if (questionMarkPending)
                 {
-                    fdchflag = false;
-                    p_FileName = p_FileName.Replace(fdch, '_');
+                    questionMarkPending = false;
+                    p_FileName = p_FileName.Replace(questionMark, '_');
                 }
             }
             p_FileName = p_FileName.Replace(" ", string.Empty);
@@ -1553,8 +1553,8 @@ namespace PrinoVex.Recovery.NTFSPartition
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         private bool checkforFile(string p_file, string p_seqno)
         {
-            DataRow[] drr = FileListTable.Select("[File Name]='" + (p_file ?? string.Empty).Replace("'", "''") + "'and  FileSeq='" + (p_seqno ?? string.Empty).Replace("'", "''") + "'");
-            if (drr.Length > 0)
+            DataRow[] matchingRows = FileListTable.Select("[File Name]='" + (p_file ?? string.Empty).Replace("'", "''") + "'and  FileSeq='" + (p_seqno ?? string.Empty).Replace("'", "''") + "'");
+            if (matchingRows.Length > 0)
                 return true;
             return false;
 
