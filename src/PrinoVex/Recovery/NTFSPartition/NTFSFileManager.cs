@@ -506,7 +506,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         byte byDataRun = 0;
                                         // set the bits only for end marker read
 
-                                        byDataRun = (byte)byteArray[nAtrOffset];
+                                        byDataRun = byteArray[nAtrOffset];
                                         // progress the array buffer by 1 byte
                                         nAtrOffset++;
 
@@ -595,7 +595,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         topByteMask >>= 8;
                                         topByteLimit >>= 8;
 
-                                        pointsAtRecord = readCheck(System.Convert.ToUInt64(n64DataRunBaseOff) + System.Convert.ToUInt64(p_objParam.ofset), System.Convert.ToUInt64(n64DataRunOffset), p_objParam.drive1);
+                                        pointsAtRecord = readCheck(n64DataRunBaseOff + System.Convert.ToUInt64(p_objParam.ofset), System.Convert.ToUInt64(n64DataRunOffset), p_objParam.drive1);
                                         if ((System.Convert.ToUInt64(n64DataRunOffset * 512 * clustersize) > p_objParam.sizeofPartition) || (n64DataRunOffset & topByteMask) > topByteLimit || pointsAtRecord == false)
                                         {
                                             long offsetMask = 0;
@@ -619,9 +619,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         }
 
                                         if (System.Convert.ToUInt64(p_objParam.ofset) == 0)
-                                            n64FlatSectLen = readmft(System.Convert.ToUInt64(n64DataRunBaseOff) + (System.Convert.ToUInt64(p_objParam.ofset)), n64FlatSectLenVal, clustersize, p_objParam, n64FlatSectLen, rootNode);
+                                            n64FlatSectLen = readmft(n64DataRunBaseOff + (System.Convert.ToUInt64(p_objParam.ofset)), n64FlatSectLenVal, clustersize, p_objParam, n64FlatSectLen, rootNode);
                                         else
-                                            n64FlatSectLen = readmft(System.Convert.ToUInt64(n64DataRunBaseOff) + (System.Convert.ToUInt64(p_objParam.ofset)) + 512, n64FlatSectLenVal, clustersize, p_objParam, n64FlatSectLen, rootNode);
+                                            n64FlatSectLen = readmft(n64DataRunBaseOff + (System.Convert.ToUInt64(p_objParam.ofset)) + 512, n64FlatSectLenVal, clustersize, p_objParam, n64FlatSectLen, rootNode);
                                     }
                                     try
                                     {
