@@ -1187,8 +1187,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                                 m_objMdter.pgcount = n64AttrFRFileLen / 1024;
                                                                 m_objMdter.objcurrPData = p_objParam.objPdata;
 
-                                                                string tstrval = objAttrName.dwMftParentDir.ToString();
-                                                                MapSeqToPath.Add(tstrval, p_rootNode);
+                                                                MapSeqToPath.Add(objAttrName.dwMftParentDir.ToString(), p_rootNode);
                                                             }
                                                         }
                                                         if (System.Convert.ToUInt64(objAttrData.attr.resident.dwLength) > 53687091200)
@@ -1225,8 +1224,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                                     m_objMdter.pgcount = n64AttrFRFileLen / 1024;
                                                                     m_objMdter.objcurrPData = p_objParam.objPdata;
 
-                                                                    string tstrval = objAttrName.dwMftParentDir.ToString();
-                                                                    MapSeqToPath.Add(tstrval, p_rootNode);
+                                                                    MapSeqToPath.Add(objAttrName.dwMftParentDir.ToString(), p_rootNode);
                                                                 }
                                                             }
                                                         }
