@@ -174,22 +174,22 @@ namespace PrinoVex.Recovery.NTFSPartition
                 {
                     return true;
                 }
-                ulong num5 = (ulong)BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0) * this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster;
-                while (((ulong)this.m_FATClusterList.Count * num5 < p_size) && ((ulong)p_StartClusterNo * 4 + 3 < (ulong)this.m_partData.m_objFAT.m_FATbuffer.Length))
+                ulong bytesPerCluster = (ulong)BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0) * this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster;
+                while (((ulong)this.m_FATClusterList.Count * bytesPerCluster < p_size) && ((ulong)p_StartClusterNo * 4 + 3 < (ulong)this.m_partData.m_objFAT.m_FATbuffer.Length))
                 {
                     offset = p_StartClusterNo * 4;
-                    byte[] buffer1 = new byte[4];
-                    buffer1[0] = this.m_partData.m_objFAT.m_FATbuffer[offset];
-                    buffer1[1] = this.m_partData.m_objFAT.m_FATbuffer[offset + 1];
-                    buffer1[2] = this.m_partData.m_objFAT.m_FATbuffer[offset + 2];
-                    buffer1[3] = this.m_partData.m_objFAT.m_FATbuffer[offset + 3];
-                    if ((((buffer1[0] >= 0xf8) && (buffer1[1] == 0xff)) && ((buffer1[2] == 0xff) && ((buffer1[3] & 0x0f) == 0x0f))) || ((((buffer1[0] == 0) && (buffer1[1] == 0)) && ((buffer1[2] == 0) && (buffer1[3] == 0)))))
+                    byte[] fatEntry = new byte[4];
+                    fatEntry[0] = this.m_partData.m_objFAT.m_FATbuffer[offset];
+                    fatEntry[1] = this.m_partData.m_objFAT.m_FATbuffer[offset + 1];
+                    fatEntry[2] = this.m_partData.m_objFAT.m_FATbuffer[offset + 2];
+                    fatEntry[3] = this.m_partData.m_objFAT.m_FATbuffer[offset + 3];
+                    if ((((fatEntry[0] >= 0xf8) && (fatEntry[1] == 0xff)) && ((fatEntry[2] == 0xff) && ((fatEntry[3] & 0x0f) == 0x0f))) || ((((fatEntry[0] == 0) && (fatEntry[1] == 0)) && ((fatEntry[2] == 0) && (fatEntry[3] == 0)))))
                     {
                         break;
                     }
-                    uint num4 = BitConverter.ToUInt32(buffer1, 0);
-                    this.m_FATClusterList.Add(num4);
-                    p_StartClusterNo = num4;
+                    uint nextCluster = BitConverter.ToUInt32(fatEntry, 0);
+                    this.m_FATClusterList.Add(nextCluster);
+                    p_StartClusterNo = nextCluster;
                 }
             }
             else
@@ -203,17 +203,17 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             IntPtr handle;
             string directoryName = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files.";
-            int num = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-            uint num2 = (uint)(num * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+            int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+            uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
             if (this.m_FATClusterList.Count == 0)
             {
                 return false;
             }
-            if ((this.m_FATClusterList.Count == 1) && (p_size > num2))
+            if ((this.m_FATClusterList.Count == 1) && (p_size > bytesPerCluster))
             {
                 return false;
             }
-            if (((ulong)(this.m_FATClusterList.Count * num2)) < p_size)
+            if (((ulong)(this.m_FATClusterList.Count * bytesPerCluster)) < p_size)
             {
                 return false;
             }
@@ -226,34 +226,34 @@ namespace PrinoVex.Recovery.NTFSPartition
                 return false;
             }
             byte[] p_buffer;
-            int num3 = 0;
+            int clusterIndex = 0;
             int p_nobytes = 0;
-            ulong num5 = num2;
+            ulong bytesThroughCluster = bytesPerCluster;
             handle = CreateFile(directoryName + p_FileName, GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
             this.m_objMediater.tempfilename = directoryName+p_FileName;
-            uint num6;
+            uint cluster;
             
-            uint num7 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint num8 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint num9 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
-            for (; num3 < this.m_FATClusterList.Count; num3++)
+            uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
+            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            for (; clusterIndex < this.m_FATClusterList.Count; clusterIndex++)
             {
-                ulong num10 = 0;
-                num6 = (uint)this.m_FATClusterList[num3];
-                num10 = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (num7 + (num8 * num9) + (num6 - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong) num);
-                if (this.ReadFileData(out p_buffer, num10, num2))
+                ulong diskOffset = 0;
+                cluster = (uint)this.m_FATClusterList[clusterIndex];
+                diskOffset = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (reservedSectors + (sectorsPerFat * numberOfFats) + (cluster - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong) bytesPerSector);
+                if (this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                 {
                     fixed (byte* numRef = p_buffer)
                     {
-                        if (num5 <= p_size)
+                        if (bytesThroughCluster <= p_size)
                         {
-                            WriteFile(handle, numRef, (int)num2, &p_nobytes, 0);
-                            num5 += num2;
+                            WriteFile(handle, numRef, (int)bytesPerCluster, &p_nobytes, 0);
+                            bytesThroughCluster += bytesPerCluster;
                         }
                         else
                         {
-                            int num12 = (int)(p_size - (num5 - num2));
-                            WriteFile(handle, numRef, num12, &p_nobytes, 0);
+                            int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                            WriteFile(handle, numRef, remainingBytes, &p_nobytes, 0);
                             break;
                         }
                     }
@@ -316,9 +316,9 @@ namespace PrinoVex.Recovery.NTFSPartition
         unsafe internal bool previewFatFile(string p_FileName, uint p_StartClusterNo, ulong p_size)
         {
             IntPtr handle;
-            int num = 0;
-            ulong num2 = 0;
-            byte[] numArray = null;
+            int bytesWritten = 0;
+            ulong bytesThroughCluster = 0;
+            byte[] clusterBuffer = null;
             p_FileName = p_FileName.Replace(".EML", ".mht");
             p_FileName = p_FileName.Replace(".eml", ".mht");
             
@@ -364,29 +364,29 @@ namespace PrinoVex.Recovery.NTFSPartition
                 Util.ShowAlert(DIALOGCAPTION, msg + ".");
                 return false;
             }
-            ulong num3 = 0;
-            uint num4 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint num5 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint num6 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
-            int num7 = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-            uint num8 = (uint)(num7 * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
-            num2 = num8;
-            num3 = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (num4 + (num5 * num6) + (p_StartClusterNo - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * (ulong)num7;
-            while (num2 <= p_size)
+            ulong diskOffset = 0;
+            uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
+            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+            uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+            bytesThroughCluster = bytesPerCluster;
+            diskOffset = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (reservedSectors + (sectorsPerFat * numberOfFats) + (p_StartClusterNo - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * (ulong)bytesPerSector;
+            while (bytesThroughCluster <= p_size)
             {
-                this.ReadFileData(out numArray, num3, num8);
-                fixed (byte* numRef = numArray)
+                this.ReadFileData(out clusterBuffer, diskOffset, bytesPerCluster);
+                fixed (byte* numRef = clusterBuffer)
                 {
-                    WriteFile(handle, numRef, (int)num8, &num, 0);
+                    WriteFile(handle, numRef, (int)bytesPerCluster, &bytesWritten, 0);
                 }
-                num3 += num8;
-                num2 += num8;
+                diskOffset += bytesPerCluster;
+                bytesThroughCluster += bytesPerCluster;
             }
-            this.ReadFileData(out numArray, num3, num8);
-            fixed (byte* numRef2 = numArray)
+            this.ReadFileData(out clusterBuffer, diskOffset, bytesPerCluster);
+            fixed (byte* numRef2 = clusterBuffer)
             {
-                int num9 = (int)(p_size - (num2 - num8));
-                WriteFile(handle, numRef2, num9, &num, 0);
+                int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                WriteFile(handle, numRef2, remainingBytes, &bytesWritten, 0);
             }
             CloseHandle(handle);
             if (this.previewHandler != null)
@@ -400,8 +400,8 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             IntPtr handle;
             int p_nobytes = 0;
-            ulong num3 = 0;
-            byte[] numArray = null;
+            ulong bytesThroughCluster = 0;
+            byte[] clusterBuffer = null;
             p_FileName = p_FileName.Replace(".EML", ".mht");
             p_FileName = p_FileName.Replace(".eml", ".mht");
             if (p_FileName.EndsWith(".CPP") || p_FileName.EndsWith(".cpp"))
@@ -416,11 +416,11 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 p_FileName += ".txt";
             }
-            string clusterNo = this.GetClusterNo(p_StartClusterNo);
-            string s = this.GetFileEntryClusterNo(p_StartClusterNo);
+            string rootDirectoryOffset = this.GetClusterNo(p_StartClusterNo);
+            string startCluster = this.GetFileEntryClusterNo(p_StartClusterNo);
             string path = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files." + p_FileName;
             this.m_objMediater.tempfilename = path;
-            if (!this.readFATTable(Convert.ToUInt32(s), p_size))
+            if (!this.readFATTable(Convert.ToUInt32(startCluster), p_size))
             {
                 return false;
             }
@@ -428,7 +428,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 return true;
             }
-            if (this.previewUsingFATChain(p_FileName, Convert.ToUInt32(s), p_size))
+            if (this.previewUsingFATChain(p_FileName, Convert.ToUInt32(startCluster), p_size))
             {
                 return true;
             }
@@ -448,29 +448,29 @@ namespace PrinoVex.Recovery.NTFSPartition
                 Util.ShowAlert(DIALOGCAPTION, msg + ".");
                 return false;
             }
-            ulong num4 = 0;
-            uint num5 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint num6 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint num7 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
-            int num8 = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-            uint num9 = (uint)(num8 * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
-            num3 = num9;
-            num4 = Convert.ToUInt64(clusterNo) + ((Convert.ToUInt64(s) - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)num8);
-            while (num3 <= p_size)
+            ulong diskOffset = 0;
+            uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
+            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+            uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+            bytesThroughCluster = bytesPerCluster;
+            diskOffset = Convert.ToUInt64(rootDirectoryOffset) + ((Convert.ToUInt64(startCluster) - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)bytesPerSector);
+            while (bytesThroughCluster <= p_size)
             {
-                this.ReadFileData(out numArray, num4, num9);
-                fixed (byte* numRef = numArray)
+                this.ReadFileData(out clusterBuffer, diskOffset, bytesPerCluster);
+                fixed (byte* numRef = clusterBuffer)
                 {
-                    WriteFile(handle, numRef, (int)num9, &p_nobytes, 0);
+                    WriteFile(handle, numRef, (int)bytesPerCluster, &p_nobytes, 0);
                 }
-                num4 += num9;
-                num3 += num9;
+                diskOffset += bytesPerCluster;
+                bytesThroughCluster += bytesPerCluster;
             }
-            this.ReadFileData(out numArray, num4, num9);
-            fixed (byte* numRef2 = numArray)
+            this.ReadFileData(out clusterBuffer, diskOffset, bytesPerCluster);
+            fixed (byte* numRef2 = clusterBuffer)
             {
-                int num10 = (int)(p_size - (num3 - num9));
-                WriteFile(handle, numRef2, num10, &p_nobytes, 0);
+                int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                WriteFile(handle, numRef2, remainingBytes, &p_nobytes, 0);
             }
             CloseHandle(handle);
             if (this.previewHandler != null)
@@ -1386,17 +1386,17 @@ namespace PrinoVex.Recovery.NTFSPartition
         unsafe private bool saveUsingFATChain(string p_FileName, uint p_StartClusterNo, ulong p_size)
         {
             IntPtr handle;
-            int num = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-            uint num2 = (uint)(num * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+            int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+            uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
             if (this.m_FATClusterList.Count == 0)
             {
                 return false;
             }
-            if ((this.m_FATClusterList.Count == 1) && (p_size > num2))
+            if ((this.m_FATClusterList.Count == 1) && (p_size > bytesPerCluster))
             {
                 return false;
             }
-            if (((ulong)(this.m_FATClusterList.Count * num2)) < p_size)
+            if (((ulong)(this.m_FATClusterList.Count * bytesPerCluster)) < p_size)
             {
                 return false;
             }
@@ -1409,9 +1409,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                 return false;
             }
             byte[] p_buffer;
-            int num3 = 0;
+            int clusterIndex = 0;
             int p_nobytes = 0;
-            ulong num5 = num2;
+            ulong bytesThroughCluster = bytesPerCluster;
             if(p_FileName.Length > 255)
             {
                 int myIndex = p_FileName.LastIndexOf("\\");
@@ -1426,28 +1426,28 @@ namespace PrinoVex.Recovery.NTFSPartition
             if(handle.ToInt32() == -1)   return false;
             this.m_objMediater.filefldname = p_FileName;
             Application.DoEvents();
-            uint num6;
-            uint num7 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint num8 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint num9 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
-            while (num3 < this.m_FATClusterList.Count && !chthreadflag)
+            uint cluster;
+            uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
+            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            while (clusterIndex < this.m_FATClusterList.Count && !chthreadflag)
             {
-                ulong num10 = 0;
-                num6 = (uint)this.m_FATClusterList[num3];
-                num10 = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (num7 + (num8 * num9) + (num6 - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)num);
-                if (this.ReadFileData(out p_buffer, num10, num2))
+                ulong diskOffset = 0;
+                cluster = (uint)this.m_FATClusterList[clusterIndex];
+                diskOffset = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (reservedSectors + (sectorsPerFat * numberOfFats) + (cluster - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)bytesPerSector);
+                if (this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                 {
                     fixed (byte* numRef = p_buffer)
                     {
-                        if (num5 <= p_size)
+                        if (bytesThroughCluster <= p_size)
                         {
-                            WriteFile(handle, numRef, (int)num2, &p_nobytes, 0);
-                            num5 += num2;
+                            WriteFile(handle, numRef, (int)bytesPerCluster, &p_nobytes, 0);
+                            bytesThroughCluster += bytesPerCluster;
                         }
                         else
                         {
-                            int num12 = (int)(p_size - (num5 - num2));
-                            WriteFile(handle, numRef, num12, &p_nobytes, 0);
+                            int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                            WriteFile(handle, numRef, remainingBytes, &p_nobytes, 0);
                             break;
                         }
                     }
@@ -1457,7 +1457,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     CloseHandle(handle);
                     return false;
                 }
-                num3++;
+                clusterIndex++;
                 try
                 {
                     Application.DoEvents();
@@ -1479,12 +1479,12 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             IntPtr handle;
             int p_nobytes = 0;
-            ulong num3 = 0;
+            ulong bytesThroughCluster = 0;
             byte[] p_buffer = null;
             this.m_objMediater.filefldname = p_FileName;
-            string clusterNo = this.GetClusterNo(p_StartClusterNo);
-            string s = this.GetFileEntryClusterNo(p_StartClusterNo);
-            if ((p_size == 0) || (Convert.ToUInt32(s) == 0))
+            string rootDirectoryOffset = this.GetClusterNo(p_StartClusterNo);
+            string startCluster = this.GetFileEntryClusterNo(p_StartClusterNo);
+            if ((p_size == 0) || (Convert.ToUInt32(startCluster) == 0))
             {
                 return true;
             }
@@ -1502,23 +1502,23 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             if (handle.ToInt32() != -1)
             {
-                ulong num4 = 0;
-                int num5 = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-                num4 = Convert.ToUInt64(clusterNo) + ((Convert.ToUInt64(s) - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)num5);
-                uint num6 = (uint)(num5 * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
-                num3 = num6;
-                while (num3 <= p_size && !chthreadflag)
+                ulong diskOffset = 0;
+                int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+                diskOffset = Convert.ToUInt64(rootDirectoryOffset) + ((Convert.ToUInt64(startCluster) - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)bytesPerSector);
+                uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+                bytesThroughCluster = bytesPerCluster;
+                while (bytesThroughCluster <= p_size && !chthreadflag)
                 {
-                    if (!this.ReadFileData(out p_buffer, num4, num6))
+                    if (!this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                     {
                         return false;
                     }
                     fixed (byte* numRef = p_buffer)
                     {
-                        WriteFile(handle, numRef, (int)num6, &p_nobytes, 0);
+                        WriteFile(handle, numRef, (int)bytesPerCluster, &p_nobytes, 0);
                     }
-                    num4 += num6;
-                    num3 += num6;
+                    diskOffset += bytesPerCluster;
+                    bytesThroughCluster += bytesPerCluster;
                     try
                     {
                         Application.DoEvents();
@@ -1529,14 +1529,14 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 if (!chthreadflag)
                 {
-                    if (!this.ReadFileData(out p_buffer, num4, num6))
+                    if (!this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                     {
                         return false;
                     }
                     fixed (byte* numRef2 = p_buffer)
                     {
-                        int num7 = (int)(p_size - (num3 - num6));
-                        WriteFile(handle, numRef2, num7, &p_nobytes, 0);
+                        int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                        WriteFile(handle, numRef2, remainingBytes, &p_nobytes, 0);
                     }
                 }
                 CloseHandle(handle);
@@ -1552,7 +1552,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             IntPtr handle;
             int p_nobytes = 0;
-            ulong num3 = 0;
+            ulong bytesThroughCluster = 0;
             byte[] p_buffer = null;
             this.m_objMediater.filefldname = p_FileName;
             if ((p_size == 0) || (p_StartClusterNo == 0))
@@ -1581,26 +1581,26 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             if (handle.ToInt32() != -1)
             {
-                ulong num4 = 0;
-                uint num5 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-                uint num6 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-                uint num7 = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
-                int num8 = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
-                num4 = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (num5 + (num6 * num7) + (p_StartClusterNo - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)num8);
-                uint num9 = (uint)(num8 * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
-                num3 = num9;
-                while (num3 <= p_size && !chthreadflag)
+                ulong diskOffset = 0;
+                uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
+                uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
+                uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+                int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
+                diskOffset = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (reservedSectors + (sectorsPerFat * numberOfFats) + (p_StartClusterNo - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)bytesPerSector);
+                uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
+                bytesThroughCluster = bytesPerCluster;
+                while (bytesThroughCluster <= p_size && !chthreadflag)
                 {
-                    if (!this.ReadFileData(out p_buffer, num4, num9))
+                    if (!this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                     {
                         return false;
                     }
                     fixed (byte* numRef = p_buffer)
                     {
-                        WriteFile(handle, numRef, (int)num9, &p_nobytes, 0);
+                        WriteFile(handle, numRef, (int)bytesPerCluster, &p_nobytes, 0);
                     }
-                    num4 += num9;
-                    num3 += num9;
+                    diskOffset += bytesPerCluster;
+                    bytesThroughCluster += bytesPerCluster;
                     try
                     {
                         Application.DoEvents();
@@ -1611,14 +1611,14 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 if (!chthreadflag)
                 {
-                    if (!this.ReadFileData(out p_buffer, num4, num9))
+                    if (!this.ReadFileData(out p_buffer, diskOffset, bytesPerCluster))
                     {
                         return false;
                     }
                     fixed (byte* numRef2 = p_buffer)
                     {
-                        int num10 = (int)(p_size - (num3 - num9));
-                        WriteFile(handle, numRef2, num10, &p_nobytes, 0);
+                        int remainingBytes = (int)(p_size - (bytesThroughCluster - bytesPerCluster));
+                        WriteFile(handle, numRef2, remainingBytes, &p_nobytes, 0);
                     }
                 }
                 CloseHandle(handle);
