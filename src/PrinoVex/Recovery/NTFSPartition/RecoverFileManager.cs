@@ -1056,55 +1056,55 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     try
                                     {
                                         ulong n64LCN = 0;
-                                        ulong dwLen = 0;
-                                        ulong dwLen2 = 0;
+                                        ulong runLength = 0;
+                                        ulong runStartCluster = 0;
                                         sourceData = RemoveSequenceNoFromBuffer(sourceData);
                                         wAttribOffset += attribute.attr.non_resident.wDatarunOffset;
                                         while (true)
                                         {
-                                            byte num13 = 0;
-                                            num13 = sourceData[wAttribOffset];
+                                            byte runHeader = 0;
+                                            runHeader = sourceData[wAttribOffset];
                                             wAttribOffset++;
-                                            if (!(Convert.ToBoolean(num13) == true))
+                                            if (!(Convert.ToBoolean(runHeader) == true))
                                             {
                                                 break;
                                             }
-                                            byte num14 = Convert.ToByte((byte)(num13 & 15));
-                                            byte num15 = Convert.ToByte((byte)((num13 & 0xf0) >> 4));
-                                            if ((num14 > sizeof(ulong)) || (num15 > sizeof(ulong)))
+                                            byte lengthFieldSize = Convert.ToByte((byte)(runHeader & 15));
+                                            byte offsetFieldSize = Convert.ToByte((byte)((runHeader & 0xf0) >> 4));
+                                            if ((lengthFieldSize > sizeof(ulong)) || (offsetFieldSize > sizeof(ulong)))
                                             {
                                                 break;
                                             }
-                                            dwLen = 0;
-                                            IntPtr destination = new IntPtr(&dwLen);
-                                            Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(num14));
-                                            wAttribOffset += num14;
+                                            runLength = 0;
+                                            IntPtr destination = new IntPtr(&runLength);
+                                            Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(lengthFieldSize));
+                                            wAttribOffset += lengthFieldSize;
                                             n64LCN = 0;
                                             destination = new IntPtr(&n64LCN);
-                                            if (num15 <= 0)
+                                            if (offsetFieldSize <= 0)
                                             {
                                                 continue;
                                             }
-                                            Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(num15));
-                                            byte[] buffer2 = new byte[num15];
-                                            fixed (byte* numRef3 = buffer2)
+                                            Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(offsetFieldSize));
+                                            byte[] offsetField = new byte[offsetFieldSize];
+                                            fixed (byte* numRef3 = offsetField)
                                             {
                                                 destination = new IntPtr(numRef3);
-                                                Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(num15));
+                                                Marshal.Copy(sourceData, Convert.ToInt16(wAttribOffset), destination, Convert.ToInt32(offsetFieldSize));
                                             }
-                                            wAttribOffset += num15;
-                                            if (buffer2[num15 - 1] > 0x7f)
+                                            wAttribOffset += offsetFieldSize;
+                                            if (offsetField[offsetFieldSize - 1] > 0x7f)
                                             {
-                                                n64LCN = this.calNegDataRunOffset(buffer2, n64LCN);
-                                                dwLen2 -= n64LCN;
+                                                n64LCN = this.calNegDataRunOffset(offsetField, n64LCN);
+                                                runStartCluster -= n64LCN;
                                             }
                                             else
                                             {
-                                                dwLen2 += n64LCN;
+                                                runStartCluster += n64LCN;
                                             }
                                             DataRun item = new DataRun();
-                                            item.m_SizeinBytes = (uint)dwLen * this.m_clustersize * m_BytesPerSector;
-                                            item.m_StartOffset = (dwLen2 * 512 * this.m_clustersize) + data.m_partOffset;
+                                            item.m_SizeinBytes = (uint)runLength * this.m_clustersize * m_BytesPerSector;
+                                            item.m_StartOffset = (runStartCluster * 512 * this.m_clustersize) + data.m_partOffset;
                                             this.m_NTFSDataRuns.Add(item);
                                         }
                                         if ((attribute.attr.non_resident.n64RealSize != 0) || (attribute.attr.non_resident.n64AllocSize != 0) || (this.m_NTFSDataRuns.Count != 0))
