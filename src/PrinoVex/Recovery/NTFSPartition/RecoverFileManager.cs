@@ -537,7 +537,6 @@ namespace PrinoVex.Recovery.NTFSPartition
             try
             {
                 int p_nobytes = 0;
-                ulong num3 = dwLen1;
                 uint p_size = 716800;
                 string file = tempP + filename;
                 tempP = tempP.Replace("\\.\\", "\\");
@@ -621,7 +620,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             fixed (byte* numRef3 = numArray)
                             {
-                                int num8 = (int)(num3 % ((ulong)p_size));
+                                int num8 = (int)(dwLen1 % ((ulong)p_size));
                                 WriteFile(handle, numRef3, num8, &p_nobytes, 0);
                             }
                         }
