@@ -620,8 +620,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             fixed (byte* numRef3 = numArray)
                             {
-                                int num8 = (int)(dwLen1 % ((ulong)p_size));
-                                WriteFile(handle, numRef3, num8, &p_nobytes, 0);
+                                int remainingBytes = (int)(dwLen1 % ((ulong)p_size));
+                                WriteFile(handle, numRef3, remainingBytes, &p_nobytes, 0);
                             }
                         }
                      }
@@ -654,10 +654,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                             {
                                 fixed (byte* numRef5 = numArray)
                                 {
-                                    int num9 = (int)(run.m_SizeinBytes % ((ulong)p_size));
-                                    if (num9 != 0)
+                                    int remainingBytes = (int)(run.m_SizeinBytes % ((ulong)p_size));
+                                    if (remainingBytes != 0)
                                     {
-                                        WriteFile(handle, numRef5, num9, &p_nobytes, 0);
+                                        WriteFile(handle, numRef5, remainingBytes, &p_nobytes, 0);
                                     }
                                 }
                             }
@@ -685,10 +685,10 @@ namespace PrinoVex.Recovery.NTFSPartition
                         {
                             fixed (byte* numRef7 = numArray)
                             {
-                                int num9 = (int)((dwLen1 - num5) % ((ulong)p_size));
-                                if (num9 != 0)
+                                int remainingBytes = (int)((dwLen1 - num5) % ((ulong)p_size));
+                                if (remainingBytes != 0)
                                 {
-                                    WriteFile(handle, numRef7, num9, &p_nobytes, 0);
+                                    WriteFile(handle, numRef7, remainingBytes, &p_nobytes, 0);
                                 }
                             }
                         }
