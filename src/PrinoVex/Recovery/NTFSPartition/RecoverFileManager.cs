@@ -234,8 +234,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             uint cluster;
             
             uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            uint sectorsPerFat = this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT;
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS);
             for (; clusterIndex < this.m_FATClusterList.Count; clusterIndex++)
             {
                 ulong diskOffset = 0;
@@ -366,8 +366,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             ulong diskOffset = 0;
             uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            uint sectorsPerFat = this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT;
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS);
             int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
             uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
             bytesThroughCluster = bytesPerCluster;
@@ -450,8 +450,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             ulong diskOffset = 0;
             uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            uint sectorsPerFat = this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT;
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS);
             int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
             uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
             bytesThroughCluster = bytesPerCluster;
@@ -1068,8 +1068,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             {
                                                 break;
                                             }
-                                            byte lengthFieldSize = Convert.ToByte((byte)(runHeader & 15));
-                                            byte offsetFieldSize = Convert.ToByte((byte)((runHeader & 0xf0) >> 4));
+                                            byte lengthFieldSize = (byte)(runHeader & 15);
+                                            byte offsetFieldSize = (byte)((runHeader & 0xf0) >> 4);
                                             if ((lengthFieldSize > sizeof(ulong)) || (offsetFieldSize > sizeof(ulong)))
                                             {
                                                 break;
@@ -1427,8 +1427,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             Application.DoEvents();
             uint cluster;
             uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-            uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+            uint sectorsPerFat = this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT;
+            uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS);
             while (clusterIndex < this.m_FATClusterList.Count && !chthreadflag)
             {
                 ulong diskOffset = 0;
@@ -1582,8 +1582,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 ulong diskOffset = 0;
                 uint reservedSectors = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.ReservedSectorCount);
-                uint sectorsPerFat = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT.ToString());
-                uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS.ToString());
+                uint sectorsPerFat = this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerFAT;
+                uint numberOfFats = Convert.ToUInt32(this.m_partData.m_objFAT.m_fat_boot_sector.NumberOfFATS);
                 int bytesPerSector = BitConverter.ToInt16(this.m_partData.m_objFAT.m_fat_boot_sector.BytePerSector, 0);
                 diskOffset = Convert.ToUInt64(this.m_partData.m_PartitionInfo.partitionOffset) + (reservedSectors + (sectorsPerFat * numberOfFats) + (p_StartClusterNo - 2) * Convert.ToUInt64(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster)) * ((ulong)bytesPerSector);
                 uint bytesPerCluster = (uint)(bytesPerSector * Convert.ToInt32(this.m_partData.m_objFAT.m_fat_boot_sector.SectorPerCluster));
