@@ -894,19 +894,19 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             // Application.StartupPath is used as the base, so the process needs write access to
             // the install folder.
-            DirectoryInfo objDirInfo = new DirectoryInfo(Application.StartupPath.ToString() + "\\temp\\sys_hdd_rec");
+            DirectoryInfo objDirInfo = new DirectoryInfo(Application.StartupPath + "\\temp\\sys_hdd_rec");
             if (!objDirInfo.Exists)
             {
                 objDirInfo.Create();
             }
 
-            objDirInfo = new DirectoryInfo(Application.StartupPath.ToString() + "\\ICONS");
+            objDirInfo = new DirectoryInfo(Application.StartupPath + "\\ICONS");
             if (!objDirInfo.Exists)
             {
                 objDirInfo.Create();
             }
 
-            objDirInfo = new DirectoryInfo(Application.StartupPath.ToString() + "\\SaveFiles");
+            objDirInfo = new DirectoryInfo(Application.StartupPath + "\\SaveFiles");
             if (!objDirInfo.Exists)
             {
                 objDirInfo.Create();
@@ -916,7 +916,7 @@ namespace PrinoVex.Recovery.NTFSPartition
 
             // Create returns an open FileStream. Disposing it at once releases the file handle and
             // leaves an empty file.
-            FileInfo objFileInfo = new FileInfo(Application.StartupPath.ToString() + "\\ICONS\\NTFSManager.c");
+            FileInfo objFileInfo = new FileInfo(Application.StartupPath + "\\ICONS\\NTFSManager.c");
             if (!objFileInfo.Exists)
             {
                 // The empty file is created only when missing. An existing file keeps its
@@ -1159,9 +1159,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                     {
                         // The three deletes share one try block. If one fails, the rest are not
                         // attempted, and the error is only logged.
-                        Directory.Delete(Application.StartupPath.ToString() + "\\temp\\", true);
-                        Directory.Delete(Application.StartupPath.ToString() + "\\SaveFiles\\", true);
-                        Directory.Delete(Application.StartupPath.ToString() + "\\ICONS\\", true);
+                        Directory.Delete(Application.StartupPath + "\\temp\\", true);
+                        Directory.Delete(Application.StartupPath + "\\SaveFiles\\", true);
+                        Directory.Delete(Application.StartupPath + "\\ICONS\\", true);
                     }
                     catch (Exception exp)
                     {
