@@ -836,14 +836,14 @@ namespace PrinoVex.Recovery.NTFSPartition
             this.g_objDriveList.RecoverFormat += new DriveList.OnRecoverFormat(this.g_objDriveList_RecoverFormat);
             this.g_objDriveList.RecoverWithDeleted += new DriveList.OnRecoverWithDeleted(this.g_objDriveList_RecoverWithDeleted);
             this.g_objDriveList.RecoverWithoutDeleted += new DriveList.OnRecoverWithoutDeleted(this.g_objDriveList_RecoverWithoutDeleted);
-            this.g_objDriveList.DisableCloseButton += new DriveList.OnDisableCloseButton(this.cmdDisableX_Click);
+            this.g_objDriveList.DisableCloseButton += new DriveList.OnDisableCloseButton(this.disableCloseButton);
             // These subscriptions are to static events. Each one keeps this form reachable from
             // those classes for as long as it stays attached.
-            PartitionData.DisableCloseButton += new PartitionData.OnDisableCloseButton(this.cmdDisableX_Click);
-            PartitionData.EnableCloseButton += new PartitionData.OnEnableCloseButton(this.cmdEnableX_Click);
-            Progress.EnableCloseButton += new Progress.OnEnableCloseButton(this.cmdEnableX_Click);
-            ProgressDlg.EnableCloseButton += new ProgressDlg.OnEnableCloseButton(this.cmdEnableX_Click);
-            NTFSFileManager.EnableCloseButton += new NTFSFileManager.OnEnableCloseButton(this.cmdEnableX_Click);
+            PartitionData.DisableCloseButton += new PartitionData.OnDisableCloseButton(this.disableCloseButton);
+            PartitionData.EnableCloseButton += new PartitionData.OnEnableCloseButton(this.enableCloseButton);
+            Progress.EnableCloseButton += new Progress.OnEnableCloseButton(this.enableCloseButton);
+            ProgressDlg.EnableCloseButton += new ProgressDlg.OnEnableCloseButton(this.enableCloseButton);
+            NTFSFileManager.EnableCloseButton += new NTFSFileManager.OnEnableCloseButton(this.enableCloseButton);
             this.m_seletedDrive = new ArrayList();
             // log4net is configured only at the end of the constructor. Anything logged through
             // m_objLogFile before this point goes to an unconfigured repository.
@@ -981,7 +981,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// This is raised by DriveList and by PartitionData when a long operation starts, which
         /// lets them lock the window's close controls.
         /// </summary>
-        private void cmdDisableX_Click(object sender, EventArgs e)
+        private void disableCloseButton(object sender, EventArgs e)
         {      	
         	//Disabling the X button of the parent from Form1
             EnableMenuItem((IntPtr)GetSystemMenu(this.Handle, false),  0xF060, 0x00000002);
@@ -996,9 +996,9 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         /// <summary>
         /// This is raised by PartitionData, Progress, ProgressDlg and NTFSFileManager when their
-        /// work ends. Its steps mirror cmdDisableX_Click and differ only in the flag values.
+        /// work ends. Its steps mirror disableCloseButton and differ only in the flag values.
         /// </summary>
-        private void cmdEnableX_Click()
+        private void enableCloseButton()
         {
             //Enabling the X button of the parent
             EnableMenuItem((IntPtr)GetSystemMenu(this.Handle, false), 0xF060, 0x00000000);
