@@ -114,7 +114,7 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         public bool closeclick = false;
 
-        private IntPtr menu;
+        private IntPtr systemMenu;
 
         public Progress g_progress;
 
@@ -985,11 +985,11 @@ namespace PrinoVex.Recovery.NTFSPartition
         {      	
         	//Disabling the X button of the parent from Form1
             EnableMenuItem((IntPtr)GetSystemMenu(this.Handle, false),  0xF060, 0x00000002);
-            // menu and m_itemCount are overwritten on every call. No state carries over between
+            // systemMenu and m_itemCount are overwritten on every call. No state carries over between
             // the disable path and the enable path.
-            menu = (IntPtr)GetSystemMenu(this.Handle, false);
-            m_itemCount = GetMenuItemCount(menu);
-            RemoveMenu(menu.ToInt32(), m_itemCount - 1, m_disable);
+            systemMenu = (IntPtr)GetSystemMenu(this.Handle, false);
+            m_itemCount = GetMenuItemCount(systemMenu);
+            RemoveMenu(systemMenu.ToInt32(), m_itemCount - 1, m_disable);
             //Calling API to refresh the menu bar
             DrawMenuBar(this.Handle);
         }
@@ -1003,11 +1003,11 @@ namespace PrinoVex.Recovery.NTFSPartition
             //Enabling the X button of the parent
             EnableMenuItem((IntPtr)GetSystemMenu(this.Handle, false), 0xF060, 0x00000000);
             //Getting the handle of the system menu
-            menu = (IntPtr)GetSystemMenu(this.Handle, false);
+            systemMenu = (IntPtr)GetSystemMenu(this.Handle, false);
             //Getting the number of item in system menu
-            m_itemCount = GetMenuItemCount(menu);
+            m_itemCount = GetMenuItemCount(systemMenu);
             //Removing the "Close" menu item from the system menu
-            RemoveMenu(menu.ToInt32(), m_itemCount - 1, m_enable);
+            RemoveMenu(systemMenu.ToInt32(), m_itemCount - 1, m_enable);
             //Calling API to refresh the menu bar
             DrawMenuBar(this.Handle);
         }
