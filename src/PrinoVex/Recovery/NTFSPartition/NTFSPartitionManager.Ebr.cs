@@ -63,9 +63,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 string typeText = type == 7 ? "NTFS Partition" : "FAT32 Partition";
                 string offsetText = type == 7 ? (partitionOffset - 512).ToString() : partitionOffset.ToString();
-                if (string.Compare(volname, "USB Drive") == 0 && diskIndex != 0 && hs[model] != null)
+                if (string.Compare(volname, "USB Drive") == 0 && diskIndex != 0 && usbDriveByModel[model] != null)
                 {
-                    volname = hs[model].ToString();
+                    volname = usbDriveByModel[model].ToString();
                     volname = volname.Remove(volname.LastIndexOf(':'));
                     partitionTable.Rows.Add("Disk " + diskIndex, volname, typeText, partitionSize / (1024 * 1024 * 1024), offsetText, partitionSize, model);
                     counter++;

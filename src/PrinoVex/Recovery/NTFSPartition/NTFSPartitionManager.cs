@@ -35,7 +35,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// <summary>
         /// Maps the model of each USB disk to its logical drive name; addebr reads it too.
         /// </summary>
-        private Hashtable hs = new Hashtable();
+        private Hashtable usbDriveByModel = new Hashtable();
         public static ILog m_objLogFile = LogManager.GetLogger(" class");
         /// <summary>
         /// Reads HKLM\SYSTEM\MountedDevices into driveletter. Calling it twice on the same instance
@@ -71,7 +71,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         public DataTable PopulatePartitions(DataTable partitionTable)
         {
             int counter = 0;
-            string Device = null;
+            string model = null;
             ImageList list1 = new ImageList();
             string[] HDDpath = new string[50];
             ArrayList al = new ArrayList();
@@ -100,7 +100,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                         ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
                         foreach (ManagementObject wmi2 in searcher2.Get())
                         {
-                            hs[wmi["Model"].ToString()] = wmi2["Name"].ToString();
+                            usbDriveByModel[wmi["Model"].ToString()] = wmi2["Name"].ToString();
                         }
                     }
                 }
@@ -113,7 +113,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             // hs2 lookup null and throws.
             for (count = 0; count < al.Count; count++)
             {
-                Device = hs2[@"\\.\PHYSICALDRIVE" + count].ToString();
+                model = hs2[@"\\.\PHYSICALDRIVE" + count].ToString();
                 // Opens the raw disk for reading with sharing mode 1 (read) and creation
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
                 IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, 1, IntPtr.Zero, 3, 0x20000000, IntPtr.Zero);
@@ -150,11 +150,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     // TotalSectors times 512, e.g. 15,728,640 sectors gives
                                     // 8,053,063,680 bytes, reported as 7 GiB after integer division.
                                     partitionSize = (UInt64)FATBS.TotalSectors * 512;
-                                    volname += hs[Device].ToString();
+                                    volname += usbDriveByModel[model].ToString();
                                     // Drops the trailing colon from the logical drive name, e.g. "E:"
                                     // becomes "E"; throws if the name has no colon.
                                     volname = volname.Remove(volname.LastIndexOf(':'));
-                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), partitionOffset.ToString(), partitionSize, Device);
+                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), partitionOffset.ToString(), partitionSize, model);
                                     i++;
                                 }
                                 else
@@ -212,21 +212,21 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 // An unmatched partition on a USB disk is named
                                                 // from the USB logical drive found for this model;
                                                 // on an internal disk it is not listed.
-                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
+                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && usbDriveByModel[model] != null)
                                                 {
-                                                    volname = hs[Device].ToString();
+                                                    volname = usbDriveByModel[model].ToString();
                                                     volname = volname.Remove(volname.LastIndexOf(':'));
                                                     // NTFS rows report the offset one sector before the
                                                     // partition start, while FAT32 rows report the start
                                                     // itself.
-                                                    partitionTable.Rows.Add("Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
+                                                    partitionTable.Rows.Add("Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, model);
                                                     i++;
                                                     continue;
                                                 }
                                                 if (string.Compare(volname, "USB Drive") != 0)
                                                 {
                                                     i++;
-                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, Device);
+                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, model);
                                                     continue;
                                                 }
 
@@ -236,18 +236,18 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             }
                                             else if (pEntry.by_PartitionType == 0xB || pEntry.by_PartitionType == 0xC)
                                             {
-                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && hs[Device] != null)
+                                                if (string.Compare(volname, "USB Drive") == 0 && count != 0 && usbDriveByModel[model] != null)
                                                 {
-                                                    volname = hs[Device].ToString();
+                                                    volname = usbDriveByModel[model].ToString();
                                                     volname = volname.Remove(volname.LastIndexOf(':'));
                                                     i++;
-                                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
+                                                    partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, model);
                                                     continue;
                                                 }
                                                 else if (string.Compare(volname, "USB Drive") != 0)
                                                 {
                                                     i++;
-                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, Device);
+                                                    partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, model);
                                                 }
                                             }
                                             else if (pEntry.by_PartitionType == 0x83)    //Linux file system. Will not be used when present
@@ -263,7 +263,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 // updated partition counter.
                                                 UInt64 EBR_offset = pEntry.dwd_PartitionOffest;
                                                 EBR_offset = EBR_offset * 512;
-                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, compdrive, EBR_offset, count, Device);
+                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, compdrive, EBR_offset, count, model);
                                             }
                                         }
                                     }
