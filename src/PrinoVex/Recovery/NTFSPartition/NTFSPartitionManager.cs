@@ -74,8 +74,8 @@ namespace PrinoVex.Recovery.NTFSPartition
             string model = null;
             ImageList list1 = new ImageList();
             string[] HDDpath = new string[50];
-            ArrayList al = new ArrayList();
-            Hashtable hs2 = new Hashtable();
+            ArrayList diskModels = new ArrayList();
+            Hashtable modelByDeviceId = new Hashtable();
             readRegistry();
             ManagementObjectSearcher searcher;
             try
@@ -85,8 +85,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                 searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
                 foreach (ManagementObject wmi in searcher.Get())
                 {
-                    al.Add(wmi["Model"].ToString());
-                    hs2[wmi["DeviceID"]] = wmi["Model"].ToString();
+                    diskModels.Add(wmi["Model"].ToString());
+                    modelByDeviceId[wmi["DeviceID"]] = wmi["Model"].ToString();
                 }
                 // For USB disks only, maps model to logical drive name through the disk, partition
                 // and logical disk associations. A model seen twice keeps its last drive name.
@@ -109,11 +109,11 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 m_objLogFile.Error("NTFSPartitionManager -> PopulatePartitions() ->  " + ex.Message);
             }
-            // Assumes disks are numbered 0 to al.Count-1 with no gaps; a missing index makes the
-            // hs2 lookup null and throws.
-            for (count = 0; count < al.Count; count++)
+            // Assumes disks are numbered 0 to diskModels.Count-1 with no gaps; a missing index makes the
+            // modelByDeviceId lookup null and throws.
+            for (count = 0; count < diskModels.Count; count++)
             {
-                model = hs2[@"\\.\PHYSICALDRIVE" + count].ToString();
+                model = modelByDeviceId[@"\\.\PHYSICALDRIVE" + count].ToString();
                 // Opens the raw disk for reading with sharing mode 1 (read) and creation
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
                 IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, 1, IntPtr.Zero, 3, 0x20000000, IntPtr.Zero);
