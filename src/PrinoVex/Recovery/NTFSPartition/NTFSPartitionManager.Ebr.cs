@@ -18,7 +18,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// relative to the extended partition. depth counts the EBRs followed, so a chain that
         /// loops ends. device names the disk the handle reads and is only passed along.
         /// </remarks>
-        private unsafe int addebr(DataTable partitionTable, IntPtr handle, string device, ulong ebrBase, ulong extendedBase, int counter, int depth, string compdrive, ulong ebrOffset, int diskIndex, string model)
+        private unsafe int addebr(DataTable partitionTable, IntPtr handle, string device, ulong ebrBase, ulong extendedBase, int counter, int depth, string diskSignature, ulong ebrOffset, int diskIndex, string model)
         {
             if (depth >= 128)
             {
@@ -50,9 +50,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                     volname = "USB Drive";
                     if (drivename.StartsWith(@"\Dos"))
                     {
-                        string a = BitConverter.ToString((byte[])driveletter[drivename]);
-                        string s = BitConverter.ToString(BitConverter.GetBytes((uint)(partitionOffset / 512 * 2)));
-                        if (a.StartsWith(compdrive + "-00-" + s))
+                        string mountedHex = BitConverter.ToString((byte[])driveletter[drivename]);
+                        string offsetHex = BitConverter.ToString(BitConverter.GetBytes((uint)(partitionOffset / 512 * 2)));
+                        if (mountedHex.StartsWith(diskSignature + "-00-" + offsetHex))
                         {
                             volname = drivename.Substring(drivename.LastIndexOf('\\') + 1);
                             volname = volname.Remove(volname.LastIndexOf(':'));
@@ -79,7 +79,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             if ((next.by_PartitionType == 0x5 || next.by_PartitionType == 0xF) && next.dwd_PartitionOffest != 0)
             {
                 ulong nextOffset = extendedBase + 512 + Convert.ToUInt64(next.dwd_PartitionOffest) * 512;
-                counter = addebr(partitionTable, handle, device, nextOffset - 512, extendedBase, counter, depth + 1, compdrive, nextOffset, diskIndex, model);
+                counter = addebr(partitionTable, handle, device, nextOffset - 512, extendedBase, counter, depth + 1, diskSignature, nextOffset, diskIndex, model);
             }
             return counter;
         }

@@ -172,7 +172,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         // Disk signature as hyphenated hex, e.g. bytes 78 56 34 12
                                         // give "78-56-34-12". MountedDevices values for MBR volumes
                                         // begin with it.
-                                        string compdrive = compdrive = BitConverter.ToString(VolumeNum.dwd_VolumeNo);
+                                        string diskSignature = BitConverter.ToString(VolumeNum.dwd_VolumeNo);
                                         partitionOffset = Convert.ToUInt64(pEntry.dwd_PartitionOffest) * 512;
                                         partitionSize = Convert.ToUInt64(pEntry.dwd_PartitionSize) * 512;
                                         if (pEntry.by_PartitionType != 0)
@@ -183,9 +183,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 volname = "USB Drive";
                                                 if (drivename.StartsWith(@"\Dos"))
                                                 {
-                                                    byte[] b = (byte[])driveletter[drivename];
-                                                    string a = BitConverter.ToString(b);
-                                                    if (a.StartsWith(compdrive))
+                                                    byte[] mountedValue = (byte[])driveletter[drivename];
+                                                    string mountedHex = BitConverter.ToString(mountedValue);
+                                                    if (mountedHex.StartsWith(diskSignature))
                                                     {
                                                         // Builds the hex text of the start sector times 2
                                                         // and compares it against the MountedDevices value
@@ -193,8 +193,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         // start sector 2048 gives 4096, which is
                                                         // "00-10-00-00".
                                                         byte[] bOffest = BitConverter.GetBytes(pEntry.dwd_PartitionOffest * 2);
-                                                        string s = BitConverter.ToString(bOffest);
-                                                        if (a.StartsWith(compdrive + "-00-" + s))
+                                                        string offsetHex = BitConverter.ToString(bOffest);
+                                                        if (mountedHex.StartsWith(diskSignature + "-00-" + offsetHex))
                                                         {
                                                             volname = drivename.Substring(drivename.LastIndexOf('\\') + 1);
                                                             volname = volname.Remove(volname.LastIndexOf(':'));
@@ -263,7 +263,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 // updated partition counter.
                                                 UInt64 EBR_offset = pEntry.dwd_PartitionOffest;
                                                 EBR_offset = EBR_offset * 512;
-                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, compdrive, EBR_offset, count, model);
+                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, diskSignature, EBR_offset, count, model);
                                             }
                                         }
                                     }
