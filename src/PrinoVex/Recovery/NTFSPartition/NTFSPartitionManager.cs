@@ -116,7 +116,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 model = modelByDeviceId[@"\\.\PHYSICALDRIVE" + count].ToString();
                 // Opens the raw disk for reading with sharing mode 1 (read) and creation
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
-                IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, 1, IntPtr.Zero, 3, 0x20000000, IntPtr.Zero);
+                IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0x20000000, IntPtr.Zero);
                 int i = 1;
                 try
                 {
