@@ -117,7 +117,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 // Opens the raw disk for reading with sharing mode 1 (read) and creation
                 // disposition 3 (OPEN_EXISTING); only the first 512-byte sector is read.
                 IntPtr MBRHandle = DllImportClass.CreateFile(@"\\.\PhysicalDrive" + count, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0x20000000, IntPtr.Zero);
-                int i = 1;
+                int partitionCounter = 1;
                 try
                 {
                     if (MBRHandle.ToInt32() != -1)
@@ -125,8 +125,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                         int dwrd_ReadCount = 0;
                         byte[] MBRByteArray = new byte[512];
                         HDDpath[count] = @"\\.\PhysicalDrive" + count;
-                        // Partition counter; starts at 1, so i-1 is the number of partitions recorded.
-                        i = 1;
+                        // Partition counter; starts at 1, so partitionCounter-1 is the number of partitions recorded.
+                        partitionCounter = 1;
                         unsafe
                         {
                             fixed (byte* ptr_SectorData = MBRByteArray)
@@ -155,7 +155,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     // becomes "E"; throws if the name has no colon.
                                     volname = volname.Remove(volname.LastIndexOf(':'));
                                     partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), partitionOffset.ToString(), partitionSize, model);
-                                    i++;
+                                    partitionCounter++;
                                 }
                                 else
                                 {
@@ -220,12 +220,12 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                     // partition start, while FAT32 rows report the start
                                                     // itself.
                                                     partitionTable.Rows.Add("Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, model);
-                                                    i++;
+                                                    partitionCounter++;
                                                     continue;
                                                 }
                                                 if (string.Compare(volname, "USB Drive") != 0)
                                                 {
-                                                    i++;
+                                                    partitionCounter++;
                                                     partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "NTFS Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset - 512).ToString(), partitionSize, model);
                                                     continue;
                                                 }
@@ -240,13 +240,13 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 {
                                                     volname = usbDriveByModel[model].ToString();
                                                     volname = volname.Remove(volname.LastIndexOf(':'));
-                                                    i++;
+                                                    partitionCounter++;
                                                     partitionTable.Rows.Add("Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, model);
                                                     continue;
                                                 }
                                                 else if (string.Compare(volname, "USB Drive") != 0)
                                                 {
-                                                    i++;
+                                                    partitionCounter++;
                                                     partitionTable.Rows.Add("Hard-Drive Disk " + count, volname, "FAT32 Partition", partitionSize / (1024 * 1024 * 1024), (partitionOffset).ToString(), partitionSize, model);
                                                 }
                                             }
@@ -263,7 +263,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 // updated partition counter.
                                                 UInt64 EBR_offset = pEntry.dwd_PartitionOffest;
                                                 EBR_offset = EBR_offset * 512;
-                                                i = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, i++, 0, diskSignature, EBR_offset, count, model);
+                                                partitionCounter = addebr(partitionTable, MBRHandle, HDDpath[count], EBR_offset - 512, EBR_offset - 512, partitionCounter++, 0, diskSignature, EBR_offset, count, model);
                                             }
                                         }
                                     }
@@ -273,7 +273,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     }
                     // HDDpath holds 50 slots, so disks at index 50 or above are not mapped.
                     if (count < 50 && HDDpath[count] != null)
-                        this.MapDriveNametoNoPartiton.Add(HDDpath[count].ToLower(), (i - 1).ToString());
+                        this.MapDriveNametoNoPartiton.Add(HDDpath[count].ToLower(), (partitionCounter - 1).ToString());
                 }
                 finally
                 {
