@@ -136,19 +136,19 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// DeSerilizing DataTable
         /// </summary>
         /// <returns>DataTable</returns>
-        internal DataTable DeSerailizeDataTable(string p_count, string p_fileName, PartitionData p_objPart)
+        internal DataTable DeSerailizeDataTable(string p_scanName, string p_fileName, PartitionData p_objPart)
         {
             // Any failure while reading returns null instead of throwing.
             try
             {
                 // Applies the same four-character trim as the constructor, so the table name
                 // matches the one used when saving.
-                if (p_count.Length > 4)
-                    p_count = p_count.Remove(0, 4);
+                if (p_scanName.Length > 4)
+                    p_scanName = p_scanName.Remove(0, 4);
 
                 // ReadXml matches row elements by table name. This name must equal the TableName
                 // of the saved table.
-                DataTable p_filets = new DataTable(p_count);
+                DataTable p_filets = new DataTable(p_scanName);
                 this.m_objPart = p_objPart;
                 // Column names and types must match the saved table, because the file carries no
                 // schema to define them.
