@@ -192,12 +192,12 @@ namespace PrinoVex.Recovery.NTFSPartition
                 node.SelectedImageIndex = int.Parse(value);
             else if (propertyName == "tag")
             {
-                string[] strArray = value.Split(';');
-                NodeData Data = new NodeData();
+                string[] tagParts = value.Split(';');
+                NodeData nodeData = new NodeData();
                 // Needs all three parts; fewer makes indexing throw. The third part must be "True"
                 // or "False".
-                Data.setNodeData(strArray[0], strArray[1], Convert.ToBoolean(strArray[2]));
-                node.Tag = Data;
+                nodeData.setNodeData(tagParts[0], tagParts[1], Convert.ToBoolean(tagParts[2]));
+                node.Tag = nodeData;
             }
         }
 
