@@ -229,7 +229,7 @@ namespace PrinoVex.Recovery.NTFSPartition
 
                 // The machine-name root is added only when the tree is empty. Otherwise, loaded
                 // nodes go under the existing first root.
-                TreeNode parentNode = new TreeNode(System.Environment.MachineName.ToString());
+                TreeNode parentNode = new TreeNode(System.Environment.MachineName);
                 // Parse the XML and display nodes
 
                 if (treeView.Nodes.Count == 0)
