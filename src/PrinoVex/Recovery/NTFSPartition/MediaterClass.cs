@@ -140,8 +140,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 var curTagPath = objNodeDataTemp.Tag;
                 
                 objNodeDataTemp = (NodeData)childnode.Tag;
-                var tempTag = objNodeDataTemp.Tag;
-                var tempTagPath = tempTag;
+                var tempTagPath = objNodeDataTemp.Tag;
                 if (childnode.Text.Equals(rootNode.Text) && tempTagPath.Equals(curTagPath))
                 {
                     retnode = childnode;
@@ -159,8 +158,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                             objNodeDataTemp = (NodeData)rootNode.Tag;
                             curTagPath = objNodeDataTemp.Tag;
                             objNodeDataTemp = (NodeData)childnode.Tag;
-                            tempTag = objNodeDataTemp.Tag;
-                            tempTagPath = tempTag;
+                            tempTagPath = objNodeDataTemp.Tag;
                             if (childnode.Text.Equals(rootNode.Text) && tempTagPath.Equals(curTagPath))
                             {
                                 retnode = childnode;
