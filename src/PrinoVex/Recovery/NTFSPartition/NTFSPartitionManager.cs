@@ -59,8 +59,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             }
             catch (Exception ex)
             {
-                string strError = ex.Message;
-                m_objLogFile.Error("NTFSPartitionManager -> readRegistry() : " + strError);
+                m_objLogFile.Error("NTFSPartitionManager -> readRegistry() : " + ex.Message);
             }
         }
 
