@@ -133,9 +133,9 @@ namespace PrinoVex.Recovery.NTFSPartition
             TreeNode retnode = null;
             TreeNode childnode;
 
-            for (int iLpCntr = 0; iLpCntr < NodeCollection.Count; iLpCntr++)
+            for (int nodeIndex = 0; nodeIndex < NodeCollection.Count; nodeIndex++)
             {
-                childnode = NodeCollection[iLpCntr];
+                childnode = NodeCollection[nodeIndex];
                 NodeData objNodeDataTemp = (NodeData)rootNode.Tag;
                 var curTagPath = objNodeDataTemp.Tag;
                 
