@@ -273,7 +273,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             try
             {
                 p_buffer = new byte[p_readbytes];
-                IntPtr handle = CreateFile(this.m_driveName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                IntPtr handle = CreateFile(this.m_driveName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 if (handle.ToInt32() == -1)
                 {
                     string msg = new Win32Exception(Marshal.GetLastWin32Error()).Message;
@@ -713,11 +713,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                 IntPtr handle;
                 if (!this.m_useWMI)
                 {
-                    handle = CreateFile(this.m_driveName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    handle = CreateFile(this.m_driveName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 }
                 else
                 {
-                    handle = CreateFile(this.m_partName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    handle = CreateFile(this.m_partName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 }
                 if (handle.ToInt32() == -1)
                 {
@@ -841,7 +841,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                 if (!chthreadflag)
                 {
                     ReadByteData data = (ReadByteData)objThreadParam;
-                    IntPtr handle = CreateFile(data.m_partName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    IntPtr handle = CreateFile(data.m_partName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                     num = data.m_offset;
                     str = "";
                     string tempP = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files.";
@@ -1123,7 +1123,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         try
                                         {
                                             tempP = tempP.Replace("\\.\\", "\\");
-                                            handle = CreateFile(tempP + str, GENERIC_WRITE, 2, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                                            handle = CreateFile(tempP + str, GENERIC_WRITE, 2, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                                             if (handle.ToInt32() != -1)
                                             {
                                                 SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
@@ -1318,11 +1318,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                 IntPtr handle;
                 if (!this.m_useWMI)
                 {
-                    handle = CreateFile(this.m_driveName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    handle = CreateFile(this.m_driveName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 }
                 else
                 {
-                    handle = CreateFile(this.m_partName, GENERIC_READ, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    handle = CreateFile(this.m_partName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 }
                 if (handle.ToInt32() == -1)
                 {
@@ -1633,7 +1633,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         {
             try
             {
-                IntPtr handle = CreateFile(p_file, GENERIC_WRITE, 2, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                IntPtr handle = CreateFile(p_file, GENERIC_WRITE, 2, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                 DateTime p_Greg_CreateTime = (DateTime)p_cdate;
                 DateTime p_Greg_ModifyTime = (DateTime)p_mdate;
                 long p_CreateTime = p_Greg_CreateTime.ToFileTime();
