@@ -300,17 +300,14 @@ namespace PrinoVex.Recovery.NTFSPartition
         
         public string GetFileEntryClusterNo(string p_clusterno)
         {
-            int num = p_clusterno.IndexOf(":");
-            string result = p_clusterno.Substring(num + 1, p_clusterno.Length - (num + 1));
-            return result;
+            int posOfColon = p_clusterno.IndexOf(":");
+            return p_clusterno.Substring(posOfColon + 1, p_clusterno.Length - (posOfColon + 1));
         }
         
         public string GetClusterNo(string p_clusterno)
         {
-            string str = p_clusterno.ToString();
-            int num = str.IndexOf(":");
-            string str2 = str.Substring(0, num);
-            return str2.ToString();
+            int posOfColon = p_clusterno.IndexOf(":");
+            return p_clusterno.Substring(0, posOfColon);
         }
 
         unsafe internal bool previewFatFile(string p_FileName, uint p_StartClusterNo, ulong p_size)
