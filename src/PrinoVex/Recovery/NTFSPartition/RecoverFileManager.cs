@@ -304,7 +304,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             return p_clusterno.Substring(posOfColon + 1, p_clusterno.Length - (posOfColon + 1));
         }
         
-        public string GetClusterNo(string p_clusterno)
+        public string GetRootDirectoryOffset(string p_clusterno)
         {
             int posOfColon = p_clusterno.IndexOf(":");
             return p_clusterno.Substring(0, posOfColon);
@@ -413,7 +413,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 p_FileName += ".txt";
             }
-            string rootDirectoryOffset = this.GetClusterNo(p_StartClusterNo);
+            string rootDirectoryOffset = this.GetRootDirectoryOffset(p_StartClusterNo);
             string startCluster = this.GetFileEntryClusterNo(p_StartClusterNo);
             string path = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files." + p_FileName;
             this.m_objMediater.tempfilename = path;
@@ -1478,7 +1478,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             ulong bytesThroughCluster = 0;
             byte[] p_buffer = null;
             this.m_objMediater.filefldname = p_FileName;
-            string rootDirectoryOffset = this.GetClusterNo(p_StartClusterNo);
+            string rootDirectoryOffset = this.GetRootDirectoryOffset(p_StartClusterNo);
             string startCluster = this.GetFileEntryClusterNo(p_StartClusterNo);
             if ((p_size == 0) || (Convert.ToUInt32(startCluster) == 0))
             {

@@ -1666,11 +1666,11 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
         }
 
         /// <summary>
-        /// to get the cluster no
+        /// to get the root directory offset
         /// </summary>
         /// <param name="p_clusterno"></param>
         /// <returns></returns>
-        public string GetClusterNo(string p_clusterno)
+        public string GetRootDirectoryOffset(string p_clusterno)
         {
 
             int posOfColon = p_clusterno.IndexOf(":");
