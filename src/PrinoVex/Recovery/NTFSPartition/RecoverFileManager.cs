@@ -534,7 +534,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             try
             {
                 int p_nobytes = 0;
-                uint p_size = 716800;
+                uint chunkSize = 716800;
                 string file = tempP + filename;
                 tempP = tempP.Replace("\\.\\", "\\");
                 filename = this.checkfileExists(filename);
@@ -586,72 +586,72 @@ namespace PrinoVex.Recovery.NTFSPartition
                 }
                 if (handle.ToInt64() != -1)
                 {
-                    byte[] numArray = null;
-                    ulong num4 = 0;
-                    ulong num5 = 0;
-                    ulong num6 = 0;
+                    byte[] chunkBuffer = null;
+                    ulong diskOffset = 0;
+                    ulong bytesInEarlierRuns = 0;
+                    ulong bytesRead = 0;
 
                     DataRun run = null;
                     if (this.m_NTFSDataRuns.Count == 1)
                     {
                         run = (DataRun)this.m_NTFSDataRuns[0];
-                        num4 = run.m_StartOffset;
-                        numArray = null;
-                        this.ReadFileData(out numArray, num4, p_size);
-                        num6 += p_size;
-                        num4 += p_size;
-                        while (num6 <= dwLen1)
+                        diskOffset = run.m_StartOffset;
+                        chunkBuffer = null;
+                        this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                        bytesRead += chunkSize;
+                        diskOffset += chunkSize;
+                        while (bytesRead <= dwLen1)
                         {
-                            fixed (byte* numRef = numArray)
+                            fixed (byte* numRef = chunkBuffer)
                             {
-                                WriteFile(handle, numRef, (int)p_size, &p_nobytes, 0);
+                                WriteFile(handle, numRef, (int)chunkSize, &p_nobytes, 0);
                             }
-                            numArray = null;
-                            this.ReadFileData(out numArray, num4, p_size);
-                            num6 += p_size;
-                            num4 += p_size;
+                            chunkBuffer = null;
+                            this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                            bytesRead += chunkSize;
+                            diskOffset += chunkSize;
                             Application.DoEvents();
                         }
 
-                        if (num6 > dwLen1)
+                        if (bytesRead > dwLen1)
                         {
-                            fixed (byte* numRef3 = numArray)
+                            fixed (byte* numRef3 = chunkBuffer)
                             {
-                                int remainingBytes = (int)(dwLen1 % ((ulong)p_size));
+                                int remainingBytes = (int)(dwLen1 % ((ulong)chunkSize));
                                 WriteFile(handle, numRef3, remainingBytes, &p_nobytes, 0);
                             }
                         }
                      }
                     else
                     {
-                        num6 = 0;
-                        num5 = 0;
+                        bytesRead = 0;
+                        bytesInEarlierRuns = 0;
                         for (int i = 0; i < this.m_NTFSDataRuns.Count - 1; i++)
                         {
                             run = (DataRun)this.m_NTFSDataRuns[i];
-                            num4 = run.m_StartOffset;
-                            num5 += run.m_SizeinBytes;
-                            numArray = null;
-                            this.ReadFileData(out numArray, num4, p_size);
-                            num6 = p_size;
-                            num4 += p_size;
-                            while (num6 <= run.m_SizeinBytes)
+                            diskOffset = run.m_StartOffset;
+                            bytesInEarlierRuns += run.m_SizeinBytes;
+                            chunkBuffer = null;
+                            this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                            bytesRead = chunkSize;
+                            diskOffset += chunkSize;
+                            while (bytesRead <= run.m_SizeinBytes)
                             {
-                                fixed (byte* numRef4 = numArray)
+                                fixed (byte* numRef4 = chunkBuffer)
                                 {
-                                    WriteFile(handle, numRef4, (int)p_size, &p_nobytes, 0);
+                                    WriteFile(handle, numRef4, (int)chunkSize, &p_nobytes, 0);
                                 }
-                                numArray = null;
-                                this.ReadFileData(out numArray, num4, p_size);
-                                num6 += p_size;
-                                num4 += p_size;
+                                chunkBuffer = null;
+                                this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                                bytesRead += chunkSize;
+                                diskOffset += chunkSize;
                                 Application.DoEvents();
                             }
-                            if (num6 > run.m_SizeinBytes)
+                            if (bytesRead > run.m_SizeinBytes)
                             {
-                                fixed (byte* numRef5 = numArray)
+                                fixed (byte* numRef5 = chunkBuffer)
                                 {
-                                    int remainingBytes = (int)(run.m_SizeinBytes % ((ulong)p_size));
+                                    int remainingBytes = (int)(run.m_SizeinBytes % ((ulong)chunkSize));
                                     if (remainingBytes != 0)
                                     {
                                         WriteFile(handle, numRef5, remainingBytes, &p_nobytes, 0);
@@ -659,30 +659,30 @@ namespace PrinoVex.Recovery.NTFSPartition
                                 }
                             }
                         }
-                        num6 = num5;
+                        bytesRead = bytesInEarlierRuns;
                         run = (DataRun)this.m_NTFSDataRuns[this.m_NTFSDataRuns.Count - 1];
-                        num4 = run.m_StartOffset;
-                        numArray = null;
-                        this.ReadFileData(out numArray, num4, p_size);
-                        num6 += p_size;
-                        num4 += p_size;
-                        while (num6 <= dwLen1)
+                        diskOffset = run.m_StartOffset;
+                        chunkBuffer = null;
+                        this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                        bytesRead += chunkSize;
+                        diskOffset += chunkSize;
+                        while (bytesRead <= dwLen1)
                         {
-                            fixed (byte* numRef6 = numArray)
+                            fixed (byte* numRef6 = chunkBuffer)
                             {
-                                WriteFile(handle, numRef6, (int)p_size, &p_nobytes, 0);
+                                WriteFile(handle, numRef6, (int)chunkSize, &p_nobytes, 0);
                             }
-                            numArray = null;
-                            this.ReadFileData(out numArray, num4, p_size);
-                            num6 += p_size;
-                            num4 += p_size;
+                            chunkBuffer = null;
+                            this.ReadFileData(out chunkBuffer, diskOffset, chunkSize);
+                            bytesRead += chunkSize;
+                            diskOffset += chunkSize;
                             Application.DoEvents();
                         }
-                        if (num6 > dwLen1)
+                        if (bytesRead > dwLen1)
                         {
-                            fixed (byte* numRef7 = numArray)
+                            fixed (byte* numRef7 = chunkBuffer)
                             {
-                                int remainingBytes = (int)((dwLen1 - num5) % ((ulong)p_size));
+                                int remainingBytes = (int)((dwLen1 - bytesInEarlierRuns) % ((ulong)chunkSize));
                                 if (remainingBytes != 0)
                                 {
                                     WriteFile(handle, numRef7, remainingBytes, &p_nobytes, 0);
