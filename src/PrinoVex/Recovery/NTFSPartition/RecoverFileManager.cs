@@ -830,8 +830,8 @@ namespace PrinoVex.Recovery.NTFSPartition
 
         unsafe public void readmft(object objThreadParam)
         {
-            string str = null;
-            ulong num = 0;
+            string fileName = null;
+            ulong mftRecordOffset = 0;
             try
             {
                 this.m_NTFSDataRuns.Clear();
@@ -839,14 +839,14 @@ namespace PrinoVex.Recovery.NTFSPartition
                 {
                     ReadByteData data = (ReadByteData)objThreadParam;
                     IntPtr handle = CreateFile(data.m_partName, GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
-                    num = data.m_offset;
-                    str = "";
+                    mftRecordOffset = data.m_offset;
+                    fileName = "";
                     string tempP = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files.";
                     if (data.m_threadFlag)
                     {
                         tempP = data.m_tempfilename;
                     }
-                    moveptr(handle, num);
+                    moveptr(handle, mftRecordOffset);
                     byte[] p_Buffer = new byte[1024];
                     byte[] sourceData = new byte[1024];
                     int p_nobytes = 0;
@@ -861,9 +861,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                         structure = (NTFS_MFT_FILE)Marshal.PtrToStructure(ptr, typeof(NTFS_MFT_FILE));
                         ATTR_FILENAME attr_filename = new ATTR_FILENAME();
                         uint wAttribOffset = 0;
-                        int num3 = 0;
+                        int attributesRead = 0;
                         wAttribOffset = structure.wAttribOffset;
-                        str = "";
+                        fileName = "";
                         do
                         {
                             NTFS_ATTRIBUTE attribute = new NTFS_ATTRIBUTE();
@@ -890,18 +890,18 @@ namespace PrinoVex.Recovery.NTFSPartition
                             {
                                 wAttribOffset += 0x18;
                                 attr_filename = new ATTR_FILENAME();
-                                byte num5 = p_Buffer[wAttribOffset + 0x40];
-                                Marshal.Copy(p_Buffer, Convert.ToInt16(wAttribOffset), ptr, (0x42 + num5) + num5);
+                                byte fileNameLength = p_Buffer[wAttribOffset + 0x40];
+                                Marshal.Copy(p_Buffer, Convert.ToInt16(wAttribOffset), ptr, (0x42 + fileNameLength) + fileNameLength);
                                 attr_filename = (ATTR_FILENAME)Marshal.PtrToStructure(ptr, typeof(ATTR_FILENAME));
                                 strincase = this.unicode2ascii(attr_filename.wFilename, attr_filename.chFileNameLength * 2);
                                 if (!strincase.Contains("~"))
                                 {
                                     this.fileflag = true;
-                                    str = this.unicode2ascii(attr_filename.wFilename, attr_filename.chFileNameLength * 2);
+                                    fileName = this.unicode2ascii(attr_filename.wFilename, attr_filename.chFileNameLength * 2);
                                 }
                                 else if (!this.fileflag)
                                 {
-                                    str = strincase;
+                                    fileName = strincase;
                                 }
                                 wAttribOffset -= 0x10;
                             }
@@ -926,9 +926,9 @@ namespace PrinoVex.Recovery.NTFSPartition
                                 char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
                                 foreach (char ch in invalidFileNameChars)
                                 {
-                                    str = str.Replace(ch, '_');
+                                    fileName = fileName.Replace(ch, '_');
                                 }
-                                str = this.checkFileNameExists(tempP, str);
+                                fileName = this.checkFileNameExists(tempP, fileName);
                                 if (attribute.uchNonResFlag == 0)
                                 {
                                     try
@@ -950,19 +950,19 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 try
                                                 {
                                                     tempP = tempP.Replace("\\.\\", "\\");
-                                                    str = this.checkfileExists(str);
-                                                    string path = tempP + str;
+                                                    fileName = this.checkfileExists(fileName);
+                                                    string path = tempP + fileName;
                                                     if (path.Length > 255)
                                                     {
                                                         int myIndex = 3;
-                                                        myIndex = str.LastIndexOf(".");
-                                                        string ext = str.Substring(myIndex);
-                                                        str = str.Substring(0, 10);
-                                                        str = str + ext;
+                                                        myIndex = fileName.LastIndexOf(".");
+                                                        string ext = fileName.Substring(myIndex);
+                                                        fileName = fileName.Substring(0, 10);
+                                                        fileName = fileName + ext;
                                                     }
-                                                    handle = CreateFile(tempP + str,
+                                                    handle = CreateFile(tempP + fileName,
                                                         GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
-                                                    char[] Path1 = Path.GetInvalidFileNameChars();
+                                                    char[] invalidPath = Path.GetInvalidFileNameChars();
                                                     if (handle.ToInt64() == -1)
                                                     {
                                                         string[] directories = tempP.Split('\\');
@@ -973,7 +973,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         {
                                                             if (!directories[i].Equals("."))
                                                             {
-                                                                string pattern = "[" + Regex.Escape(new string(Path1)) + "]";
+                                                                string pattern = "[" + Regex.Escape(new string(invalidPath)) + "]";
                                                                 directories[i] = Regex.Replace(directories[i], pattern, "_");
 
                                                                 foreach (Char c in directories[i].ToCharArray())
@@ -990,8 +990,8 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                             }
                                                         }
 
-                                                        str = this.checkfileExists(str);
-                                                        handle = CreateFile(newpath + str, GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
+                                                        fileName = this.checkfileExists(fileName);
+                                                        handle = CreateFile(newpath + fileName, GENERIC_WRITE, 2, IntPtr.Zero, 2, 0, IntPtr.Zero);
 
                                                         tempP = newpath;
                                                     }
@@ -1009,11 +1009,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 this.m_objMediater = new MediaterClass();
                                                 if (data.m_objpartData != null)
                                                 {
-                                                    this.m_objMediater.setFileName(tempP + str, data.m_objpartData);
+                                                    this.m_objMediater.setFileName(tempP + fileName, data.m_objpartData);
                                                 }
                                                 else
                                                 {
-                                                    this.m_objMediater.setFileName(tempP + str, data.m_objSerach);
+                                                    this.m_objMediater.setFileName(tempP + fileName, data.m_objSerach);
                                                 }
                                                 if (!data.m_threadFlag)
                                                 {
@@ -1021,7 +1021,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 }
                                                 else
                                                 {
-                                                    this.m_objMediater.filefldname = str;
+                                                    this.m_objMediater.filefldname = fileName;
                                                     if ((this.m_objMediater != null) && this.m_objMediater.eventFlag)
                                                     {
                                                         this.saveHandler();
@@ -1039,11 +1039,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         {
                                             m_objLogFile.Error("Application.DoEvent() -> " + exception3.Message);
                                         }
-                                        str = this.unicode2ascii(attr_filename.wFilename, attr_filename.chFileNameLength * 2);
+                                        fileName = this.unicode2ascii(attr_filename.wFilename, attr_filename.chFileNameLength * 2);
                                     }
                                     catch (Exception exception4)
                                     {
-                                        m_objLogFile.Error(("RecoverFileManager -> readmft -> resident : (" + num + ")") + exception4.Message);
+                                        m_objLogFile.Error(("RecoverFileManager -> readmft -> resident : (" + mftRecordOffset + ")") + exception4.Message);
                                         throw exception4;
                                     }
                                 }
@@ -1108,19 +1108,19 @@ namespace PrinoVex.Recovery.NTFSPartition
                                             if (attribute.attr.non_resident.n64RealSize > attribute.attr.non_resident.n64AllocSize)
                                             {
                                                 this.ReadRaw(Convert.ToUInt64((ulong)((n64LCN * 512) * this.m_clustersize)) + data.m_partOffset,
-                                                    attribute.attr.non_resident.n64StreamSize, (byte)this.m_clustersize, data.m_partName, tempP,str);
+                                                    attribute.attr.non_resident.n64StreamSize, (byte)this.m_clustersize, data.m_partName, tempP,fileName);
                                             }
                                             else
                                             {
                                                 this.ReadRaw(Convert.ToUInt64((ulong)((n64LCN * 512) * this.m_clustersize)) + data.m_partOffset,
-                                                    attribute.attr.non_resident.n64RealSize, (byte)this.m_clustersize, data.m_partName, tempP, str);
+                                                    attribute.attr.non_resident.n64RealSize, (byte)this.m_clustersize, data.m_partName, tempP, fileName);
                                             }
                                         }
                                         this.m_objMediater = new MediaterClass();
                                         try
                                         {
                                             tempP = tempP.Replace("\\.\\", "\\");
-                                            handle = CreateFile(tempP + str, GENERIC_WRITE, 2, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
+                                            handle = CreateFile(tempP + fileName, GENERIC_WRITE, 2, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                                             if (handle.ToInt32() != -1)
                                             {
                                                 SetFileTime(handle, ref attr_filename.n64Create, ref attr_filename.n64Access, ref attr_filename.n64Modify);
@@ -1133,11 +1133,11 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         }
                                         if (data.m_objpartData != null)
                                         {
-                                            this.m_objMediater.setFileName(tempP + str, data.m_objpartData);
+                                            this.m_objMediater.setFileName(tempP + fileName, data.m_objpartData);
                                         }
                                         else
                                         {
-                                            this.m_objMediater.setFileName(tempP + str, data.m_objSerach);
+                                            this.m_objMediater.setFileName(tempP + fileName, data.m_objSerach);
                                         }
                                         if (!data.m_threadFlag)
                                         {
@@ -1145,7 +1145,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         }
                                         else
                                         {
-                                            this.m_objMediater.filefldname = str;
+                                            this.m_objMediater.filefldname = fileName;
                                             if ((this.m_objMediater != null) && this.m_objMediater.eventFlag)
                                             {
                                                 this.saveHandler();
@@ -1156,7 +1156,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                     }
                                     catch (Exception exception6)
                                     {
-                                        m_objLogFile.Error((" RecoveryManager -> readMFT()->non resident : (" + num + ")") + exception6.Message);
+                                        m_objLogFile.Error((" RecoveryManager -> readMFT()->non resident : (" + mftRecordOffset + ")") + exception6.Message);
                                         throw exception6;
                                     }
                                 }
@@ -1183,22 +1183,22 @@ namespace PrinoVex.Recovery.NTFSPartition
                             }
                             catch (Exception exception7)
                             {
-                                m_objLogFile.Error("Application.DoEvent() -> (" + num + ")" + exception7.Message);
+                                m_objLogFile.Error("Application.DoEvent() -> (" + mftRecordOffset + ")" + exception7.Message);
                             }
                             wAttribOffset += (uint)(attribute.dwFullLength - 8);
                             if (attribute.dwType > 0x400)
                             {
                                 break;
                             }
-                            num3++;
+                            attributesRead++;
                         }
-                        while ((num3 < 10) && !chthreadflag);
+                        while ((attributesRead < 10) && !chthreadflag);
                     }
                 }
             }
             catch (Exception exception8)
             {
-                m_objLogFile.Error((" RecoverFileManager -> ReadMFT() -> (" + num + ")") + exception8.Message);
+                m_objLogFile.Error((" RecoverFileManager -> ReadMFT() -> (" + mftRecordOffset + ")") + exception8.Message);
                 if ((this.m_objMediater != null) && (this.m_objMediater.objcurrPData != null))
                 {
                     this.m_objMediater.objcurrPData.StepUp(this.m_objMediater.filefldname);
