@@ -842,7 +842,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                     mftRecordOffset = data.m_offset;
                     fileName = "";
                     string tempP = Application.StartupPath.ToString() + @"\temp\sys_hdd_rec\tempery.prinovex.files.";
-                    if (data.m_threadFlag)
+                    if (data.m_extract)
                     {
                         tempP = data.m_tempfilename;
                     }
@@ -1015,7 +1015,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                 {
                                                     this.m_objMediater.setFileName(tempP + fileName, data.m_objSerach);
                                                 }
-                                                if (!data.m_threadFlag)
+                                                if (!data.m_extract)
                                                 {
                                                     this.previewHandler();
                                                 }
@@ -1139,7 +1139,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                         {
                                             this.m_objMediater.setFileName(tempP + fileName, data.m_objSerach);
                                         }
-                                        if (!data.m_threadFlag)
+                                        if (!data.m_extract)
                                         {
                                             this.previewHandler();
                                         }

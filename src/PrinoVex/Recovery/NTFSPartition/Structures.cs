@@ -291,7 +291,7 @@ namespace PrinoVex.Recovery.NTFSPartition
         /// <summary>
         /// True to extract into m_tempfilename, false to preview.
         /// </summary>
-        public bool m_threadFlag;
+        public bool m_extract;
         public string m_tempfilename;
         /// <summary>
         /// Start of the partition in bytes; data runs are relative to it.
@@ -313,7 +313,7 @@ namespace PrinoVex.Recovery.NTFSPartition
             {
                 m_objSerach = owner as FrmSearch;
             }
-            m_threadFlag = extract;
+            m_extract = extract;
             m_tempfilename = tempFileName;
             m_partOffset = partitionStart;
         }
