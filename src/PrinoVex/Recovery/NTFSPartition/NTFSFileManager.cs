@@ -1067,7 +1067,7 @@ namespace PrinoVex.Recovery.NTFSPartition
                                                         //If ShowDeleted field is checked
                                                         if (p_objParam.objPdata.showDeletedItems)
                                                         {
-                                                            //if deleted flag is true
+                                                            //if the record is in use
                                                             if (recordInUse)
                                                             {
                                                                 //if the file is root set the icons to root and other respective folder.

@@ -376,7 +376,7 @@ namespace PrinoVex.Recovery.NTFSPartition.Core
                 //to read the next sector
                 bool READNEXTSECTOR = true;
                 bool m_ReadCount = true;
-                //to read folder
+                //a long name waits for its short entry
                 bool longNamePending = false;
                 //String which composes of multiple different entry for one file
                 string longName = null;
