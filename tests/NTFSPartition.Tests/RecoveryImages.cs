@@ -45,9 +45,6 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
             DiskImages.FatDelete(fat, "gone.txt");
             DiskImages.MakeDisk(0, new DiskImages.Partition(DiskImages.MakeFat32("dummy.part", 34), 0xC));
             DiskImages.MakeDisk(1, new DiskImages.Partition(ntfs, 7), new DiskImages.Partition(fat, 0xC));
-            // The folders the main window makes at start-up.
-            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "temp", "sys_hdd_rec"));
-            Directory.CreateDirectory(SaveFiles);
         }
 
         /// <summary>
@@ -86,6 +83,9 @@ namespace PrinoVex.Recovery.NTFSPartition.Tests
         /// <summary>A shown main window; its constructor shows the splash for five seconds.</summary>
         public static FrmPartition MainForm()
         {
+            // The folders the main window makes at start-up.
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "temp", "sys_hdd_rec"));
+            Directory.CreateDirectory(SaveFiles);
             FrmPartition form = new FrmPartition();
             form.Show();
             Application.DoEvents();
